@@ -2588,7 +2588,7 @@ namespace Apogee.Comms
     {
       if (_tcpClient != null)
       {
-        _tcpClient.AddMessageToSendQueue(new Apogee.Comms.Messages.SetWiFiCredentialsMessage
+        _tcpClient.AddMessageToSendQueue(new SetWiFiCredentialsMessage
         {
           NetworkName = sNetworkName,
           Password = sPassword

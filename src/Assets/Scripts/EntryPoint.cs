@@ -1,6 +1,5 @@
 using UnityEngine;
 using Apogee.Comms;
-using Apogee.Comms.packets;
 using UnityEngine.SceneManagement;
 using System;
 using System.IO;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Apogee.Comms.packets;
 using Apogee.Comms;
 
 public class HandednessToggleSwitch : MonoBehaviour

@@ -1,4 +1,3 @@
-using API_Table_Namespace;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -772,23 +771,23 @@ public class CalibrationAlignmentCheck : MonoBehaviour {
 
     public void IncreaseCenterCamGain()
     {
-        apogeeComms.SendGreyscaleManualAdjustment(isDuringCriticalAlignment: true, cameraIndex: 1, adjustment: 10);//send endpoint Id 1(center camera) and UP 10(amount of gain to add), 1 is just for calibration.
+        apogeeComms.SendGreyscaleManualAdjustment(true, 1, 10);//send endpoint Id 1(center camera) and UP 10(amount of gain to add), 1 is just for calibration.
     }
 
     public void DecreaseCenterCamGain()
     {
-        apogeeComms.SendGreyscaleManualAdjustment(isDuringCriticalAlignment: true, cameraIndex: 1, adjustment: -10);//send endpoint Id 1 and DOWN 10, 1 is just for calibration.
+        apogeeComms.SendGreyscaleManualAdjustment(true, 1, -10);//send endpoint Id 1 and DOWN 10, 1 is just for calibration.
     }
 
     public void IncreaseOffsetCamGain()
     {
-        apogeeComms.SendGreyscaleManualAdjustment(isDuringCriticalAlignment: true, cameraIndex: 0, adjustment: 5);//send endpoint Id 0 and UP 5
+        apogeeComms.SendGreyscaleManualAdjustment(true, 0, 5);//send endpoint Id 0 and UP 5
         
     }
 
     public void DecreaseOffsetCamGain()
     {
-        apogeeComms.SendGreyscaleManualAdjustment(isDuringCriticalAlignment: true, cameraIndex: 0, adjustment: -5);//send endpoint Id 0 and DOWN 5
+        apogeeComms.SendGreyscaleManualAdjustment(true, 0, -5);//send endpoint Id 0 and DOWN 5
     }
 
     public void SendRestartAutoGrayscale()
@@ -796,7 +795,7 @@ public class CalibrationAlignmentCheck : MonoBehaviour {
         API_Table.eOffsetCameraAligned = API_Table.ComponentStates.THINKING;
         API_Table.eCenterCameraAligned = API_Table.ComponentStates.THINKING;
 
-        apogeeComms.SendAutoGreyscaleAdjustment(isDuringCriticalAlignment: true, manufacturingMode: false); //configure Auto Grey button and send message to apogee app.
+        apogeeComms.SendAutoGreyscaleAdjustment(true, false); //configure Auto Grey button and send message to apogee app.
     }
 
 

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class UpdateSystem : MonoBehaviour
+{
+    public static bool bUpdateSytemActive = false;
+}
