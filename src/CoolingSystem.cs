@@ -97,7 +97,6 @@ public class CoolingSystem : MonoBehaviour
             Fan2.transform.Rotate(0, 0, (API_Table.iFan2_RPM / 2) * Time.deltaTime);
         }
 
-        GetFanRPM();
         ReadFans();
         ReadTempA();
         ReadTempB();
@@ -119,11 +118,11 @@ public class CoolingSystem : MonoBehaviour
         }
         else
         {
-            iFan1RPM = API_Table.iLeftFan1_RPM;
-            iFan2RPM = API_Table.iLeftFan2_RPM;
+            iFan1RPM = API_Table.iFan1_RPM;
+            iFan2RPM = API_Table.iFan2_RPM;
 
-            fTemperatureA = API_Table.fLeftTemperatureC_A;
-            fTemperatureB = API_Table.fLeftTemperatureC_B;
+            fTemperatureA = API_Table.fTemperatureC_A;
+            fTemperatureB = API_Table.fTemperatureC_B;
         }
     }
 

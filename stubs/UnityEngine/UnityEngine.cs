@@ -57,6 +57,22 @@ namespace UnityEngine
                 go.m_bDontDestroyOnLoad = true;
         }
 
+        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
+        {
+            var found = new List<T>();
+            foreach (GameObject go in PlayerLoop.SceneObjects())
+            {
+                if (!includeInactive && !go.activeInHierarchy)
+                    continue;
+                if (go is T t)
+                    found.Add(t);
+                foreach (Component component in go.m_components)
+                    if (component is T c && !component.m_bDestroyed)
+                        found.Add(c);
+            }
+            return found.ToArray();
+        }
+
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component).gameObject;
@@ -129,7 +145,12 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component, new()
         {
-            T component = new T();
+            return (T)AddComponent(typeof(T));
+        }
+
+        public Component AddComponent(Type componentType)
+        {
+            var component = (Component)Activator.CreateInstance(componentType);
             component.gameObject = this;
             m_components.Add(component);
             PlayerLoop.Added(component);
@@ -294,6 +315,13 @@ namespace UnityEngine
                 m_parent = value;
                 m_parent?.m_children.Add(this);
             }
+        }
+
+        public int childCount { get { return m_children.Count; } }
+
+        public Transform GetChild(int index)
+        {
+            return m_children[index];
         }
 
         public void Rotate(float xAngle, float yAngle, float zAngle)
@@ -474,7 +502,7 @@ namespace UnityEngine
         {
             get
             {
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).Replace("Roaming", "LocalLow/"),
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify).Replace("Roaming", "LocalLow/"),
                     "QualeLin/Apogee Intelligent Dashboard");
             }
         }
