@@ -149,10 +149,10 @@ public class DevTools : MonoBehaviour
             }
             else
             {
-                API_Table.fClubSpeedAdjustment = float.Parse(fClubSpeed.text) / 100f;
+                API_Table.fClubSpeedAdjustment = 1 + float.Parse(fClubSpeed.text) / 100f;
                 API_Table.fClubFaceAngleAdjustment = float.Parse(fClubFaceAngle.text);
                 API_Table.fClubPathAngleAdjustment = float.Parse(fClubPathAngle.text);
-                API_Table.fBallSpeedAdjustment = float.Parse(fBallSpeed.text) / 100f;
+                API_Table.fBallSpeedAdjustment = 1 + float.Parse(fBallSpeed.text) / 100f;
                 API_Table.fLaunchAngleAdjustment = float.Parse(fLaunchAngle.text);
             }
 

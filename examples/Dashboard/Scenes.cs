@@ -196,13 +196,13 @@ public static class Scenes
 
         wizard.Step1_Welcome = Make("Step1_Welcome", root);
         Fill(wizard.Step1_Welcome.AddComponent<CalibrationWelcome>());
-        wizard.Step2_PlaceTemplate = Make("Step2_PlaceTemplate", root);
-        wizard.Step3_AlignmentCheck = Make("Step3_AlignmentCheck", root);
+        wizard.Step2_PlaceTemplate = Make("Step2_PlaceTemplate", root, false);
+        wizard.Step3_AlignmentCheck = Make("Step3_AlignmentCheck", root, false);
         StatusCheck status = Fill(wizard.Step3_AlignmentCheck.AddComponent<StatusCheck>());
         status.bWillConnect = true;
         status.Demo_Delay = 2f;
-        wizard.Step3b_AlignmentAdjust = Make("Step3b_AlignmentAdjust", root);
-        wizard.Step3c_CriticalAlignment = Make("Step3c_CriticalAlignment", root);
+        wizard.Step3b_AlignmentAdjust = Make("Step3b_AlignmentAdjust", root, false);
+        wizard.Step3c_CriticalAlignment = Make("Step3c_CriticalAlignment", root, false);
         foreach (GameObject page in new[] { wizard.Step3b_AlignmentAdjust, wizard.Step3c_CriticalAlignment })
         {
             CalibrationAlignmentCheck alignment = page.AddComponent<CalibrationAlignmentCheck>();
@@ -211,24 +211,24 @@ public static class Scenes
             alignment.CriticalCameraSettingsScreen = wizard.Step3c_CriticalAlignment;
             Fill(alignment, "CameraFeeds_CustomerMode:CenterCameraImage_Single,CenterCameraAlignedThinking_Single,CenterCameraAlignedFail_Single,CenterCameraAlignedSuccess_Single");
         }
-        wizard.Step4Aa_RemoveTemplate = Make("Step4Aa_RemoveTemplate", root);
+        wizard.Step4Aa_RemoveTemplate = Make("Step4Aa_RemoveTemplate", root, false);
         Fill(wizard.Step4Aa_RemoveTemplate.AddComponent<CalibrationRemoveTemplate>());
-        wizard.Step4Ab_BallCameraLightingAdjust = Make("Step4Ab_BallCameraLightingAdjust", root);
+        wizard.Step4Ab_BallCameraLightingAdjust = Make("Step4Ab_BallCameraLightingAdjust", root, false);
         Fill(wizard.Step4Ab_BallCameraLightingAdjust.AddComponent<CalibrationLightingBallCam>());
-        wizard.Step5Aa_RemoveBall = Make("Step5Aa_RemoveBall", root);
+        wizard.Step5Aa_RemoveBall = Make("Step5Aa_RemoveBall", root, false);
         Fill(wizard.Step5Aa_RemoveBall.AddComponent<CalibrationRemoveTemplate>());
-        wizard.Step4Ba_AdjustingCameras = Make("Step4Ba_AdjustingCameras", root);
-        wizard.Step4Bb_BallCameraLightingAdjust = Make("Step4Bb_BallCameraLightingAdjust", root);
+        wizard.Step4Ba_AdjustingCameras = Make("Step4Ba_AdjustingCameras", root, false);
+        wizard.Step4Bb_BallCameraLightingAdjust = Make("Step4Bb_BallCameraLightingAdjust", root, false);
         Fill(wizard.Step4Bb_BallCameraLightingAdjust.AddComponent<CalibrationLightingBallCamGrayRects>());
-        wizard.Step5Ba_RemoveTemplate = Make("Step5Ba_RemoveTemplate", root);
+        wizard.Step5Ba_RemoveTemplate = Make("Step5Ba_RemoveTemplate", root, false);
         Fill(wizard.Step5Ba_RemoveTemplate.AddComponent<CalibrationRemoveTemplate>());
-        wizard.Step5b_ClubCameraLightingAdjust = Make("Step5b_ClubCameraLightingAdjust", root);
+        wizard.Step5b_ClubCameraLightingAdjust = Make("Step5b_ClubCameraLightingAdjust", root, false);
         Fill(wizard.Step5b_ClubCameraLightingAdjust.AddComponent<CalibrationLightingClubCam>());
-        wizard.Step6_SwingTest = Make("Step6_SwingTest", root);
+        wizard.Step6_SwingTest = Make("Step6_SwingTest", root, false);
         CalibrationTestShot testShot = wizard.Step6_SwingTest.AddComponent<CalibrationTestShot>();
         testShot.RightHanded = Add<Toggle>("RightHanded", wizard.Step6_SwingTest);
         Fill(testShot, "HandednessToggleSection:RightHanded");
-        wizard.Step7_Finish = Make("Step7_Finish", root);
+        wizard.Step7_Finish = Make("Step7_Finish", root, false);
         Fill(wizard.Step7_Finish.AddComponent<ChangeDeviceName>());
 
         wizard.Navigator = Make("Navigator", root);
@@ -240,6 +240,9 @@ public static class Scenes
             toggle.gameObject.AddComponent<Image>();
             typeof(WizardNavigationSystem).GetField("toggle" + i).SetValue(wizard, toggle);
         }
-        Fill(wizard);
+        Hide(Fill(wizard, "Step2_PlaceTemplate:TemplateAnimation,LaserZoomIn,TopView,ReplayAnimationButton", "Step3_AlignmentCheck:Step3_OK",
+            "Step7_Finish:LaunchE6PrimaryButton,LaunchE6SecondaryButton,CalibrateOtherSideButton"),
+            "DualTeeLabel,ConfrimationDialog_SaveSettings,ConfirmationDialog_CloseWizard,ConfirmationDialog_SaveFailed,ThinkingLoading," +
+            "ConfirmationDialog_DualTeeDetected,DisconnectWarning,Background_Green,Background_Red,WizardToolTips");
     }
 }

@@ -363,7 +363,6 @@ namespace Apogee.Comms
             logs.Log(eSeverity.eInformation, "APOGEE connected", true);
             SendCalbrating();
             this.PhysicalCameraCalibration(API_Table.bInPhysicalCameraCalibration);
-            bWasConnected = true;
           }
           fDisconnectDelayTimer = 0;
         }
