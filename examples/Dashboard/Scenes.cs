@@ -209,21 +209,27 @@ public static class Scenes
             alignment.WizardNavigationSystemGO = root;
             alignment.AlignmentAdjustScreen = wizard.Step3b_AlignmentAdjust;
             alignment.CriticalCameraSettingsScreen = wizard.Step3c_CriticalAlignment;
-            Fill(alignment, "CameraFeeds_CustomerMode:CenterCameraImage_Single,CenterCameraAlignedThinking_Single,CenterCameraAlignedFail_Single,CenterCameraAlignedSuccess_Single");
+            Hide(Fill(alignment, "CameraFeeds_CustomerMode:CenterCameraImage_Single,CenterCameraAlignedThinking_Single,CenterCameraAlignedFail_Single,CenterCameraAlignedSuccess_Single",
+                "DevModeReadouts:Cam0LeftData,Cam0MidData,Cam0RightData,Cam1LeftData,Cam1MidData,Cam1RightData,MidDelta,CenterGain,OffsetGain,BallDiameterCam0,BallDiameterCam1",
+                "CriticalAlignment_Adjust_Section:RotationPrompt_Clockwise,RotationPrompt_CounterClockwise,StartCriticalAlignment",
+                "CriticalAlignment_Process_Section:CriticalAlginmentLabel", "CrosshairsCenterGO:CrosshairsCenter", "CrosshairsOffsetGO:CrosshairsOffset",
+                "CrosshairsCriticalGO:CrosshairsCritical"), "CriticalAlignment_Adjust_Section,CriticalAlignment_Process_Section,CriticalAlingmentWarning_Manufacturing," +
+                "CriticalAlingmentWarning_Customer,DevOnlyData,CameraFeeds_DevMode,CrosshairsCriticalGO,ColorPicker_Critical,ToolTip,InitFailWarningDialog");
         }
+        const string sLightingReadouts = "DevModeReadouts:GreyscaleMINData,GreyscaleMAXData,GainData,GainCam0Data";
         wizard.Step4Aa_RemoveTemplate = Make("Step4Aa_RemoveTemplate", root, false);
         Fill(wizard.Step4Aa_RemoveTemplate.AddComponent<CalibrationRemoveTemplate>());
         wizard.Step4Ab_BallCameraLightingAdjust = Make("Step4Ab_BallCameraLightingAdjust", root, false);
-        Fill(wizard.Step4Ab_BallCameraLightingAdjust.AddComponent<CalibrationLightingBallCam>());
+        Fill(wizard.Step4Ab_BallCameraLightingAdjust.AddComponent<CalibrationLightingBallCam>(), sLightingReadouts);
         wizard.Step5Aa_RemoveBall = Make("Step5Aa_RemoveBall", root, false);
         Fill(wizard.Step5Aa_RemoveBall.AddComponent<CalibrationRemoveTemplate>());
         wizard.Step4Ba_AdjustingCameras = Make("Step4Ba_AdjustingCameras", root, false);
         wizard.Step4Bb_BallCameraLightingAdjust = Make("Step4Bb_BallCameraLightingAdjust", root, false);
-        Fill(wizard.Step4Bb_BallCameraLightingAdjust.AddComponent<CalibrationLightingBallCamGrayRects>());
+        Fill(wizard.Step4Bb_BallCameraLightingAdjust.AddComponent<CalibrationLightingBallCamGrayRects>(), sLightingReadouts);
         wizard.Step5Ba_RemoveTemplate = Make("Step5Ba_RemoveTemplate", root, false);
         Fill(wizard.Step5Ba_RemoveTemplate.AddComponent<CalibrationRemoveTemplate>());
         wizard.Step5b_ClubCameraLightingAdjust = Make("Step5b_ClubCameraLightingAdjust", root, false);
-        Fill(wizard.Step5b_ClubCameraLightingAdjust.AddComponent<CalibrationLightingClubCam>());
+        Fill(wizard.Step5b_ClubCameraLightingAdjust.AddComponent<CalibrationLightingClubCam>(), sLightingReadouts + ",DevModeCenterCamGainAdjust");
         wizard.Step6_SwingTest = Make("Step6_SwingTest", root, false);
         CalibrationTestShot testShot = wizard.Step6_SwingTest.AddComponent<CalibrationTestShot>();
         testShot.RightHanded = Add<Toggle>("RightHanded", wizard.Step6_SwingTest);

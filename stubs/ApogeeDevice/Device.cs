@@ -99,6 +99,7 @@ namespace ApogeeDevice
         public string sConnectedProfile = "HomeNetwork";
         // how ResetDefaultCalibrationSettings is answered: "ok", "fail" or "silent" (no answer)
         public string sResetAnswer = "ok";
+        public WizardState Wizard = new WizardState();
     }
 
     public partial class Device
@@ -119,6 +120,7 @@ namespace ApogeeDevice
             Register("Handshake", json => Send("Handshake", new { Authorized = true }));
             Register("Pong", json => { });
             RegisterStatus();
+            RegisterCalibration();
         }
 
         public bool Linked
@@ -361,7 +363,7 @@ namespace ApogeeDevice
                 }
             }
             Console.WriteLine("Lines: set name|serial|version|fan1|fan2|temp1|temp2|clubcam|ballcam|recal|mic|laser|hand|dualtee|armed"
-                + " <value> [left], reset ok|fail|silent, reboot, state, quit");
+                + "|square|internal|template|tf3|ball|saves|rotation <value> [left], reset ok|fail|silent, reboot, state, quit");
             return true;
         }
 
@@ -388,7 +390,7 @@ namespace ApogeeDevice
                 case "hand": State.bRightHanded = bOn; break;
                 case "dualtee": State.bDualTee = bOn; break;
                 case "armed": State.bArmed = bOn; break;
-                default: return false;
+                default: return SetCalibration(sField, sValue, bOn);
             }
             return true;
         }

@@ -452,6 +452,8 @@ public class WizardNavigationSystem : MonoBehaviour
         Background_Green.SetActive(false);
         Background_Red.SetActive(false);
 
+        apogeeComms.StartStreamingImages(true);
+
         try
         {
             fFailoverCount = 0;
