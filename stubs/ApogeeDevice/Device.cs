@@ -121,6 +121,7 @@ namespace ApogeeDevice
             Register("Pong", json => { });
             RegisterStatus();
             RegisterCalibration();
+            RegisterFirmware();
         }
 
         public bool Linked
@@ -325,7 +326,7 @@ namespace ApogeeDevice
             }
         }
 
-        // Console lines: "set <field> <value> [left]", "reset ok|fail|silent", "reboot", "state", "quit".
+        // Console lines: "set <field> <value> [left]", "reset ok|fail|silent", "update ok|fail|miss", "reboot", "state", "quit".
         // Returns false on "quit".
         public bool HandleConsoleLine(string sLine)
         {
@@ -353,6 +354,13 @@ namespace ApogeeDevice
                             return true;
                         }
                         break;
+                    case "update":
+                        if (asWords.Length == 2 && (asWords[1] == "ok" || asWords[1] == "fail" || asWords[1] == "miss"))
+                        {
+                            sUpdateAnswer = asWords[1];
+                            return true;
+                        }
+                        break;
                     case "set":
                         if (asWords.Length >= 3 && Set(asWords[1], asWords[2], asWords.Length > 3 && asWords[3] == "left"))
                         {
@@ -363,7 +371,7 @@ namespace ApogeeDevice
                 }
             }
             Console.WriteLine("Lines: set name|serial|version|fan1|fan2|temp1|temp2|clubcam|ballcam|recal|mic|laser|hand|dualtee|armed"
-                + "|square|internal|template|tf3|ball|saves|rotation <value> [left], reset ok|fail|silent, reboot, state, quit");
+                + "|square|internal|template|tf3|ball|saves|rotation <value> [left], reset ok|fail|silent, update ok|fail|miss, reboot, state, quit");
             return true;
         }
 

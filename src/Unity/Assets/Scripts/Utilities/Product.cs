@@ -1,5 +1,3 @@
-using System;
-
 namespace Assets.Scripts
 {
     public class Product
@@ -16,7 +14,9 @@ namespace Assets.Scripts
 
         public void Init(string sName)
         {
-            throw new NotImplementedException("issue 5");
+            DisplayName = sName;
+            Download = new Download(this);
+            State = ProgramState.Download;
         }
     }
 }
