@@ -121,6 +121,7 @@ namespace ApogeeDevice
             Register("Pong", json => { });
             RegisterStatus();
             RegisterCalibration();
+            RegisterLogs();
             RegisterFirmware();
         }
 
@@ -370,7 +371,7 @@ namespace ApogeeDevice
                         break;
                 }
             }
-            Console.WriteLine("Lines: set name|serial|version|fan1|fan2|temp1|temp2|clubcam|ballcam|recal|mic|laser|hand|dualtee|armed"
+            Console.WriteLine("Lines: set name|serial|version|fan1|fan2|temp1|temp2|clubcam|ballcam|recal|mic|laser|hand|dualtee|armed|logging"
                 + "|square|internal|template|tf3|ball|saves|rotation <value> [left], reset ok|fail|silent, update ok|fail|miss, reboot, state, quit");
             return true;
         }
@@ -398,6 +399,7 @@ namespace ApogeeDevice
                 case "hand": State.bRightHanded = bOn; break;
                 case "dualtee": State.bDualTee = bOn; break;
                 case "armed": State.bArmed = bOn; break;
+                case "logging": bLoggingDisabled = !bOn; break;
                 default: return SetCalibration(sField, sValue, bOn);
             }
             return true;

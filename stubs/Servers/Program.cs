@@ -11,6 +11,9 @@ public static class Program
             case "update":
                 UpdateServer.Run(args);
                 break;
+            case "support":
+                SupportServer.Run(args);
+                break;
             default:
                 Console.WriteLine("usage: Servers update [options] | Servers support [options]");
                 break;

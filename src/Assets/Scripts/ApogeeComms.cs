@@ -1019,7 +1019,7 @@ namespace Apogee.Comms
         Encoding.Default.GetString(m_finishedZip.BinaryData)
         );
 
-      string dest = sLogDesitationPath + "\\" + m_sApogeeLogFileName;
+      string dest = Path.Combine(sLogDesitationPath, m_sApogeeLogFileName);
 
       if (!File.Exists(dest))
       {

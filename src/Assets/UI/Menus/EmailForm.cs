@@ -428,6 +428,7 @@ public class EmailForm : MonoBehaviour
             }
             finally
             {
+                NavigationFunctions.bLoading = false;
                 if (bSuccessfulLogSend)
                 {
                     //email sent successfully
@@ -652,6 +653,7 @@ public class EmailForm : MonoBehaviour
         {
             UnityEngine.Debug.Log("No E6 Apex log files found! E6 Connect may not be installed on user's system.");
         }
+        API_Table.bLocalLogsReady = true;
     }
 
     /// <summary>

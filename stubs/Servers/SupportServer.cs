@@ -1,0 +1,105 @@
+// Stand-in for the support server that EmailForm posts the logs to: it takes the multipart POST on a loopback port and
+// keeps each zip, with its EmailContent header beside it (same name, .json), in a folder it names when it starts;
+// answers 200, or 400 when the POST holds no file. Also usable in-process: new SupportServer(port, folder).Start().
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+public class SupportServer
+{
+    public readonly string sFolder;
+    private readonly HttpListener m_listener = new HttpListener();
+
+    public SupportServer(int iPort, string sFolder)
+    {
+        this.sFolder = Directory.CreateDirectory(sFolder).FullName;
+        m_listener.Prefixes.Add("http://127.0.0.1:" + iPort + "/");
+    }
+
+    public void Start()
+    {
+        m_listener.Start();
+        new Thread(Listen) { IsBackground = true }.Start();
+        foreach (string sPrefix in m_listener.Prefixes)
+        {
+            Console.WriteLine("Support server on " + sPrefix + ", keeping uploads in " + sFolder);
+        }
+    }
+
+    public void Stop()
+    {
+        m_listener.Close();
+    }
+
+    private void Listen()
+    {
+        while (true)
+        {
+            HttpListenerContext context;
+            try
+            {
+                context = m_listener.GetContext();
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            context.Response.StatusCode = Keep(context.Request) ? 200 : 400;
+            context.Response.Close();
+        }
+    }
+
+    // Keeps the file part of the multipart body, read one char per byte, and the EmailContent header.
+    private bool Keep(HttpListenerRequest request)
+    {
+        MemoryStream body = new MemoryStream();
+        request.InputStream.CopyTo(body);
+        string sBody = Encoding.Latin1.GetString(body.ToArray());
+        Match boundary = Regex.Match(request.ContentType ?? "", "boundary=\"?([^\";]+)");
+        if (!boundary.Success)
+        {
+            return false;
+        }
+        foreach (string sPart in sBody.Split("--" + boundary.Groups[1].Value))
+        {
+            Match file = Regex.Match(sPart, "filename=\"?([^\";\r\n]+)");
+            int iStart = sPart.IndexOf("\r\n\r\n");
+            if (!file.Success || iStart < 0)
+            {
+                continue;
+            }
+            string sPath = Path.Combine(sFolder, Path.GetFileName(file.Groups[1].Value));
+            byte[] abData = Encoding.Latin1.GetBytes(sPart.Substring(iStart + 4, sPart.Length - iStart - 6));
+            File.WriteAllBytes(sPath, abData);
+            File.WriteAllText(Path.ChangeExtension(sPath, ".json"), request.Headers["EmailContent"] ?? "");
+            Console.WriteLine("Kept " + sPath + " (" + abData.Length + " bytes), EmailContent: " + request.Headers["EmailContent"]);
+            return true;
+        }
+        return false;
+    }
+
+    // support [--port 8702] [--folder DIR]: the folder defaults to a new one under the temp folder.
+    public static void Run(string[] args)
+    {
+        int iPort = 8702;
+        string sFolder = Path.Combine(Path.GetTempPath(), "aid-support-" + DateTime.Now.ToString("yyyyMMdd-HHmmss"));
+        for (int i = 1; i < args.Length; i += 2)
+        {
+            if (args[i] == "--port" && i + 1 < args.Length && int.TryParse(args[i + 1], out iPort))
+            {
+                continue;
+            }
+            if (args[i] != "--folder" || i + 1 == args.Length)
+            {
+                Console.WriteLine("Options: --port 8702 --folder DIR");
+                return;
+            }
+            sFolder = args[i + 1];
+        }
+        new SupportServer(iPort, sFolder).Start();
+        Thread.Sleep(Timeout.Infinite);
+    }
+}
