@@ -6,50 +6,17 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 
-public class SupportServer
+public class SupportServer : LoopbackServer
 {
-    public readonly string sFolder;
-    private readonly HttpListener m_listener = new HttpListener();
-
-    public SupportServer(int iPort, string sFolder)
+    public SupportServer(int iPort, string sFolder) : base(iPort, sFolder)
     {
-        this.sFolder = Directory.CreateDirectory(sFolder).FullName;
-        m_listener.Prefixes.Add("http://127.0.0.1:" + iPort + "/");
     }
 
-    public void Start()
+    protected override void Handle(HttpListenerContext context)
     {
-        m_listener.Start();
-        new Thread(Listen) { IsBackground = true }.Start();
-        foreach (string sPrefix in m_listener.Prefixes)
-        {
-            Console.WriteLine("Support server on " + sPrefix + ", keeping uploads in " + sFolder);
-        }
-    }
-
-    public void Stop()
-    {
-        m_listener.Close();
-    }
-
-    private void Listen()
-    {
-        while (true)
-        {
-            HttpListenerContext context;
-            try
-            {
-                context = m_listener.GetContext();
-            }
-            catch (Exception)
-            {
-                return;
-            }
-            context.Response.StatusCode = Keep(context.Request) ? 200 : 400;
-            context.Response.Close();
-        }
+        context.Response.StatusCode = Keep(context.Request) ? 200 : 400;
+        context.Response.Close();
     }
 
     // Keeps the file part of the multipart body, read one char per byte, and the EmailContent header.
@@ -79,27 +46,5 @@ public class SupportServer
             return true;
         }
         return false;
-    }
-
-    // support [--port 8702] [--folder DIR]: the folder defaults to a new one under the temp folder.
-    public static void Run(string[] args)
-    {
-        int iPort = 8702;
-        string sFolder = Path.Combine(Path.GetTempPath(), "aid-support-" + DateTime.Now.ToString("yyyyMMdd-HHmmss"));
-        for (int i = 1; i < args.Length; i += 2)
-        {
-            if (args[i] == "--port" && i + 1 < args.Length && int.TryParse(args[i + 1], out iPort))
-            {
-                continue;
-            }
-            if (args[i] != "--folder" || i + 1 == args.Length)
-            {
-                Console.WriteLine("Options: --port 8702 --folder DIR");
-                return;
-            }
-            sFolder = args[i + 1];
-        }
-        new SupportServer(iPort, sFolder).Start();
-        Thread.Sleep(Timeout.Infinite);
     }
 }

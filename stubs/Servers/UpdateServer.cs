@@ -8,52 +8,16 @@ using System.IO;
 using System.Net;
 using System.Threading;
 
-public class UpdateServer
+public class UpdateServer : LoopbackServer
 {
-    public readonly string sFolder;
     // bytes a second for all but the manifests, 0 for no limit
     public int iRate;
-    private readonly HttpListener m_listener = new HttpListener();
 
-    public UpdateServer(int iPort, string sFolder)
+    public UpdateServer(int iPort, string sFolder) : base(iPort, sFolder)
     {
-        this.sFolder = Path.GetFullPath(sFolder);
-        m_listener.Prefixes.Add("http://127.0.0.1:" + iPort + "/");
     }
 
-    public void Start()
-    {
-        m_listener.Start();
-        new Thread(Listen) { IsBackground = true }.Start();
-        foreach (string sPrefix in m_listener.Prefixes)
-        {
-            Console.WriteLine("Update server on " + sPrefix + ", serving " + sFolder);
-        }
-    }
-
-    public void Stop()
-    {
-        m_listener.Close();
-    }
-
-    private void Listen()
-    {
-        while (true)
-        {
-            HttpListenerContext context;
-            try
-            {
-                context = m_listener.GetContext();
-            }
-            catch (Exception)
-            {
-                return;
-            }
-            ThreadPool.QueueUserWorkItem(state => Serve(context));
-        }
-    }
-
-    private void Serve(HttpListenerContext context)
+    protected override void Handle(HttpListenerContext context)
     {
         string sPath = Path.GetFullPath(Path.Combine(sFolder, Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/')));
         try
@@ -85,34 +49,5 @@ public class UpdateServer
             Console.WriteLine("Stopped " + context.Request.Url.AbsolutePath + ": " + e.Message);
             context.Response.Abort();
         }
-    }
-
-    public static void Run(string[] args)
-    {
-        int iPort = 8701;
-        int iRate = 0;
-        string sFolder = Path.Combine(AppContext.BaseDirectory, "UpdateFiles");
-        try
-        {
-            for (int i = 1; i < args.Length; i += 2)
-            {
-                string sValue = i + 1 < args.Length ? args[i + 1] : throw new ArgumentException("No value for " + args[i]);
-                switch (args[i])
-                {
-                    case "--port": iPort = int.Parse(sValue); break;
-                    case "--folder": sFolder = sValue; break;
-                    case "--rate": iRate = int.Parse(sValue); break;
-                    default: throw new ArgumentException("Unknown option " + args[i]);
-                }
-            }
-            new UpdateServer(iPort, sFolder) { iRate = iRate }.Start();
-        }
-        catch (Exception e)
-        {
-            Console.WriteLine(e.Message);
-            Console.WriteLine("Options: --port 8701 --folder <the UpdateFiles folder beside the program> --rate <bytes a second, 0 for no limit>");
-            return;
-        }
-        Thread.Sleep(Timeout.Infinite);
     }
 }
