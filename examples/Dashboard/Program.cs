@@ -70,7 +70,7 @@ public static class Program
                     Set(Named(words[1]), words.Length > 2 ? words[2] : "");
                     break;
                 case "click":
-                    GameObject target = Named(words[1]);
+                    GameObject target = Named(sCommand.Substring(6));
                     if (target.GetComponent<Toggle>() is Toggle toggle)
                         toggle.isOn = !toggle.isOn;
                     else
