@@ -42,7 +42,6 @@ namespace UnityEngine
             Time.deltaTime = 0;
             m_bQuitRequested = false;
             Input.s_down.Clear();
-            Input.s_held.Clear();
             PlayerPrefs.Reload();
             EventSystem.current = null;
             isRunning = true;

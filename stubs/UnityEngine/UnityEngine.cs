@@ -602,12 +602,11 @@ namespace UnityEngine
 
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
 
         public static bool GetKey(KeyCode key)
         {
-            return s_held.Contains(key) || s_down.Contains(key);
+            return s_down.Contains(key);
         }
 
         public static bool GetKeyDown(KeyCode key)
@@ -615,18 +614,10 @@ namespace UnityEngine
             return s_down.Contains(key);
         }
 
-        // Host side: the key goes down for the next frame, or is held until released.
+        // Host side: the key goes down for the next frame.
         public static void PressKey(KeyCode key)
         {
             s_down.Add(key);
-        }
-
-        public static void HoldKey(KeyCode key, bool bHeld)
-        {
-            if (bHeld)
-                s_held.Add(key);
-            else
-                s_held.Remove(key);
         }
     }
 
@@ -684,11 +675,8 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        public string sLastState;
-
         public void Play(string stateName)
         {
-            sLastState = stateName;
         }
     }
 

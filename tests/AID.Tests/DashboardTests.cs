@@ -25,6 +25,7 @@ namespace AID.Tests
             App.RunFor(1.5f);
 
             Assert.Equal(1, PlayerLoop.activeScene);
+            Assert.Empty(App.Errors);
             Assert.True(entry == GameObject.Find("EntryPoint"));
             Assert.NotNull(entry.GetComponent<ApogeeComms>());
             Assert.True(AIDSettings.bHideIntroVideo);
