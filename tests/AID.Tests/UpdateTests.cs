@@ -74,6 +74,8 @@ namespace AID.Tests
         {
             Connect("1.9.0");
             m_device.HandleConsoleLine("update " + sAnswer);
+            CheckAid().CancelButtonClicked();
+            bool bPrompted = false;
             FirmwareUpdate firmware = OpenFirmwareUpdate();
             Assert.Equal(new[] { "2.2.0", "1.9.0" }, firmware.FirmwareVersionsDropdown.options.Select(o => o.text));
             Assert.True(firmware.ApplyFirmwareButton.interactable);
@@ -86,6 +88,7 @@ namespace AID.Tests
                 {
                     states.Add(API_Table.Apogee.State);
                 }
+                bPrompted |= App.Shown("FullScreenUpdater");
                 return App.Shown("ConfirmationDialog");
             }, 150));
 
@@ -97,7 +100,9 @@ namespace AID.Tests
             Assert.Equal(bInstalls ? "2.2.0" : "1.9.0", m_device.State.sVersion);
             if (bInstalls)
             {
-                Assert.True(App.RunUntil(() => API_Table.sFirmwareVer == "2.2.0" && !App.Shown("FirmwareUpdateDialog"), 30));
+                Assert.True(App.RunUntil(() => (bPrompted |= App.Shown("FullScreenUpdater")) || API_Table.sFirmwareVer == "2.2.0" && !App.Shown("FirmwareUpdateDialog"), 30));
+                App.Find<NavigationFunctions>().CloseConfirmationDialog();
+                Assert.False(App.RunUntil(() => App.Shown("FullScreenUpdater"), 10) || bPrompted);
                 OpenFirmwareUpdate();
                 Assert.StartsWith("Current Firmware: 2.2.0", App.Text("FW_Update_Test_Description"));
             }

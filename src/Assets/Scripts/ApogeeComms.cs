@@ -1391,6 +1391,7 @@ namespace Apogee.Comms
           case "InstallFinished":
             API_Table.bUpdateComplete = true;
             API_Table.bUpdateRestartApogee = true;
+            API_Table.bFWUpdateInProgress = true;
             break;
           case "InstallFailed":
             API_Table.bUpdateFailed = true;
