@@ -1,3 +1,4 @@
+// Part of the APOGEE launch monitor stand-in: answers the calibration wizard's requests (scans, camera images, saved settings).
 using System;
 using System.IO;
 using System.Linq;

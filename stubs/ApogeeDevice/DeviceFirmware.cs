@@ -1,3 +1,4 @@
+// Part of the APOGEE launch monitor stand-in: answers the firmware update requests (the uploaded files, the install, the reboot).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+// Part of the APOGEE launch monitor stand-in: answers the AID's request for the device's logs (GrabLatestLog).
 using System;
 using System.Collections.Generic;
 using System.Text;

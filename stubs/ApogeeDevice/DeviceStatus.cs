@@ -1,3 +1,4 @@
+// Part of the APOGEE launch monitor stand-in: answers the status, settings, handedness, Wi-Fi, arming and shot requests.
 using System;
 using Newtonsoft.Json.Linq;
 
