@@ -1019,7 +1019,7 @@ namespace Apogee.Comms
         Encoding.Default.GetString(m_finishedZip.BinaryData)
         );
 
-      string dest = Path.Combine(sLogDesitationPath, m_sApogeeLogFileName);
+      string dest = Path.Combine(sLogDesitationPath, Path.GetFileName(m_sApogeeLogFileName));
 
       if (!File.Exists(dest))
       {
@@ -1193,7 +1193,7 @@ namespace Apogee.Comms
 
       foreach(var file in m_lMissedFilesList)
       {
-        string filePath = API_Table.sDownloadPath + "/" + file;
+        string filePath = API_Table.sDownloadPath + "/" + Path.GetFileName(file);
         SendZipFile(filePath, file);
         yield return new WaitForSeconds(0.2f);
 
