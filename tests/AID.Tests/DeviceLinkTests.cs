@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using ApogeeDevice;
 using Apogee.Comms;
@@ -172,6 +173,43 @@ namespace AID.Tests
             API_Table.bRestartApogee = true;
             Assert.True(App.RunUntil(() => !device.Linked && !API_Table.bApogeeCommsConnected, 5));
             Assert.True(App.RunUntil(() => device.Linked && API_Table.bApogeeCommsConnected, 60));
+        }
+
+        [Fact]
+        public void ImageStreamThatStopsAndShotWithoutSpinsAreTakenAsSuch()
+        {
+            Device device = Connect();
+            Comms().StartStreamingImages(true);
+            Assert.True(App.RunUntil(() => API_Table.bCameraStreamInitialized, 10));
+            // the device reboots: its new link streams nothing
+            device.HandleConsoleLine("reboot");
+            Assert.True(App.RunUntil(() => !API_Table.bCameraStreamInitialized, 60));
+
+            Assert.True(App.RunUntil(() => device.Linked && API_Table.bSystemOnline, 30));
+            device.Send("SetShotData", new { BallData = new { BallSpeed = 150f, LaunchAngle = 12f, SpinAxis = -6f, TotalSpin = 2600f }, ClubData = new { ClubHeadSpeed = 102f } });
+            Assert.True(App.RunUntil(() => API_Table.bShotDataUpdated, 10));
+            API_Table.SetData set = API_Table.shotData.SetData;
+            Assert.Equal((false, false, true, true), (set.isBackSpinSet, set.isSideSpinSet, set.SpinAxisSet, set.TotalSpinSet));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SupportLogsAreReadyWhenALogIsEmptyOrTheDeviceCannotSendIt(bool bCannotSend)
+        {
+            Device device = Connect();
+            device.Logs["ApogeeErrors.log"] = "";
+            if (bCannotSend)
+            {
+                device.Register("GrabLatestLog", json =>
+                {
+                    device.Send("IncomingZipFile", new { Error = "ApogeeService.log is in use" });
+                    device.Send("LogsSent", new { FileCount = 0 });
+                });
+            }
+            App.Find<NavigationFunctions>().SupportMenu_Pressed();
+            Assert.True(App.RunUntil(() => App.Shown("EmailFields"), 60));
+            Assert.Equal(bCannotSend ? 0 : 3, Directory.GetFiles(Comms().GetLogLocation()).Length);
         }
 
         [Fact]

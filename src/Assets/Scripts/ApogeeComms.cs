@@ -325,7 +325,7 @@ namespace Apogee.Comms
         fCameraStreamingTimer += fDeltaTimeSeconds;
         if (fCameraStreamingTimer > fCameraStreamCheckTime)
         {
-          API_Table.bCameraStreamInitialized = true;
+          API_Table.bCameraStreamInitialized = false;
         }
       }
 
@@ -1901,6 +1901,7 @@ namespace Apogee.Comms
       {
         string error = json.Value<string>("Error");
         logs.Log(eSeverity.eError, "Apogee couldn't send zip file. Error: " + error);
+        m_bReceivingZip = false;
         return;
       }
 
@@ -1918,6 +1919,11 @@ namespace Apogee.Comms
       m_iIncomingZipBytesLeft = bytes;
       _tcpClient.ExpectedZipBinaryBytesLeft = bytes;
       m_incomingZip = new ApogeeComms.ZipFile(bytes, null);
+      if (bytes == 0) // an empty file: no binary follows
+      {
+        m_incomingZip.BinaryData = new byte[0];
+        ZipReadyForEmail();
+      }
     }
 
     void ParseStartingStream(JObject json)
@@ -1980,9 +1986,9 @@ namespace Apogee.Comms
         );
 
       var data = (JObject)JObject.Parse(json.ToString())["BallData"];
-      if (data["BallSpeed"] != null)
+      if (data["BackSpin"] != null)
       {
-        shotData.BallData.BallSpeed = data.Value<float>("BallSpeed");
+        shotData.BallData.BackSpin = data.Value<float>("BackSpin");
         shotData.SetData.isBackSpinSet = true;
 
       }
