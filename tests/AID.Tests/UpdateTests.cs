@@ -131,6 +131,13 @@ namespace AID.Tests
             Assert.True(App.RunUntil(() => API_Table.Apogee.State == ProgramState.Verifying, 30));
             Assert.False(App.Shown("ConfirmFWOverwriteDialog"));
             Assert.True(API_Table.Apogee.Download.LocalVersionExists());
+
+            // the current version, once the device tells it while still offline, replaces the placeholder
+            Assert.True(App.RunUntil(() =>
+            {
+                API_Table.sFirmwareVer = "1.9.0";
+                return App.Text("FW_Update_Test_Description").StartsWith("Current Firmware: 1.9.0\n");
+            }, 5));
         }
 
         [Fact]

@@ -90,7 +90,7 @@ public class FirmwareUpdate : MonoBehaviour
             }
             if (FW_Update_Test_Description.text.Contains("Loading..."))
             {
-                FW_Update_Test_Description.text.Replace("Loading...", sCurrentVerison);
+                FW_Update_Test_Description.text = FW_Update_Test_Description.text.Replace("Loading...", sCurrentVerison);
             }
         }
 
@@ -331,7 +331,7 @@ public class FirmwareUpdate : MonoBehaviour
         {
             ApplyFirmwareButton.interactable = true;
         }
-        FW_Update_Test_Description.text = "Current Firmware: " + API_Table.sFirmwareVer + "\nLatest Firmware: " + firmwareToUse[firmwareToUse.Count - 1];
+        FW_Update_Test_Description.text = "Current Firmware: " + sCurrentVerison + "\nLatest Firmware: " + firmwareToUse[firmwareToUse.Count - 1];
     }
 
     public void DownloadFW()
