@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using ApogeeDevice;
 using Assets.Scripts;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -14,7 +15,7 @@ namespace AID.Tests
     // production, 2.3.0 in QA needing AID 2.1.2.3; the dashboard is AID 2.0.1.2) with the device stand-in.
     public class UpdateTests : IDisposable
     {
-        private readonly UpdateServer m_server = new UpdateServer(18701, Path.Combine(AppContext.BaseDirectory, "UpdateFiles"));
+        private UpdateServer m_server = new UpdateServer(18701, Path.Combine(AppContext.BaseDirectory, "UpdateFiles"));
         private Device m_device;
 
         public UpdateTests()
@@ -40,6 +41,26 @@ namespace AID.Tests
             m_device.State.sSerialNumber = "AP1-UPDATES";
             m_device.Start();
             Assert.True(App.RunUntil(() => API_Table.bSystemOnline && API_Table.sFirmwareVer == sVersion && API_Table.sDeviceSerial == "AP1-UPDATES", 60));
+        }
+
+        // Serves a copy of the update files whose firmware manifest also lists entry.
+        private void ServeWithFirmware(object entry)
+        {
+            m_server.Stop();
+            string sSource = Path.Combine(AppContext.BaseDirectory, "UpdateFiles");
+            string sFolder = Path.Combine(App.sRoot, "updates-" + Guid.NewGuid().ToString("N"));
+            foreach (string sFile in Directory.GetFiles(sSource, "*", SearchOption.AllDirectories))
+            {
+                string sCopy = Path.Combine(sFolder, Path.GetRelativePath(sSource, sFile));
+                Directory.CreateDirectory(Path.GetDirectoryName(sCopy));
+                File.Copy(sFile, sCopy);
+            }
+            string sManifest = Path.Combine(sFolder, "apogee_fw", "ApogeeVersions.manifest");
+            JArray versions = JArray.Parse(File.ReadAllText(sManifest));
+            versions.Add(JObject.FromObject(entry));
+            File.WriteAllText(sManifest, versions.ToString());
+            m_server = new UpdateServer(18701, sFolder);
+            m_server.Start();
         }
 
         private static FirmwareUpdate OpenFirmwareUpdate()
@@ -161,6 +182,30 @@ namespace AID.Tests
             aid.UpdateAIDButtonClicked();
             Assert.True(App.RunUntil(() => App.Shown("DownloadComplete"), 20));
             Assert.Equal((100f, 33L), (aid.ProgressBar.value, new FileInfo(sInstaller).Length));
+        }
+
+        [Fact]
+        public void IncompatibleAidDownloadsTheFirmwareItIsCompatibleWith()
+        {
+            Connect("2.3.0");
+            CheckAid().UpdateFirmwareButtonClicked();
+            Assert.True(App.RunUntil(() => API_Table.Apogee.State == ProgramState.Verifying, 30));
+            Assert.Equal("2.2.0", API_Table.Apogee.Version);
+        }
+
+        // Firmware 2.4.0 needs AID 2.1.0.0, which the AID manifest doesn't list: the dashboard's 2.0.1.2 is below it.
+        [Fact]
+        public void AidBelowTheMinimumIsToldAndGetsTheLatestAidWhenItsMaxIsNotListed()
+        {
+            ServeWithFirmware(new { Version = "2.4.0", EnabledProd = false, EnabledQA = true, AIDMinVersion = "2.1.0.0", AIDMaxVersion = "2.1.0.0" });
+            Connect("2.4.0");
+            AIDSoftwareUpdate aid = CheckAid();
+            Assert.True(App.Shown("FullScreenUpdater") && aid.btnUpdateAID.activeSelf && App.Shown("UpdateNotification"));
+            Assert.Equal("SOFTWARE DOWNLOAD REQUIRED", aid.UpdateTitle.text);
+
+            aid.UpdateAIDButtonClicked();
+            Assert.True(App.RunUntil(() => App.Shown("DownloadComplete"), 20));
+            Assert.True(File.Exists(Path.Combine(Path.GetTempPath(), "AID/Products/AID/2.1.2.3/AIDSetup-2.1.2.3.exe")));
         }
 
         [Fact]

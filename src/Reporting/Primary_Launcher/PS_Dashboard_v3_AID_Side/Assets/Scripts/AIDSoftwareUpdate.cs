@@ -325,6 +325,10 @@ public class AIDSoftwareUpdate : MonoBehaviour
         API_Table.bAIDDownloadComplete = false;
 
         string sURL = @"https://updates.example/AID/Release";
+        if (API_Table.avMaxAIDVersionForApogee == null) // No entry for the max version in the AID manifest, take the latest AID
+        {
+            API_Table.avMaxAIDVersionForApogee = API_Table.aidVersionsFromManifest.Find(v => v.Version == API_Table.sLatestAIDVersion);
+        }
         var sVersion = (API_Table.avMaxAIDVersionForApogee != null) ? API_Table.avMaxAIDVersionForApogee.Version : API_Table.sLatestAIDVersion;
         m_sInstallerLocation = Path.GetTempPath() + "AID/Products/AID/" + sVersion;
         string sDownloadLocation = sURL + "/" + sVersion;
@@ -502,11 +506,15 @@ public class AIDSoftwareUpdate : MonoBehaviour
                     int MaxVers = 0;
 
                     Int32.TryParse(tmpVersionNUMs[i], out AIDVers);
-                    Int32.TryParse(tmpMaxVersionNumbers[i], out MaxVers);
+                    Int32.TryParse((i < tmpMaxVersionNumbers.Length) ? tmpMaxVersionNumbers[i] : "0", out MaxVers);
 
                     if (AIDVers > MaxVers)
                     {
                         API_Table.bCurrentAIDIsLatest = true; //If something is different, this AID is the latest version, its probably beta so allow it
+                        break;
+                    }
+                    if (AIDVers < MaxVers) // The first number that differs decides
+                    {
                         break;
                     }
                 }
@@ -539,6 +547,8 @@ public class AIDSoftwareUpdate : MonoBehaviour
 
                 bool bAboveMin = false;
                 bool bBelowMax = false;
+                bool bMinDecided = false;
+                bool bMaxDecided = false;
 
                 for (int i = 0; i < tmpVersionNUMs.Length; i++)
                 {
@@ -547,16 +557,18 @@ public class AIDSoftwareUpdate : MonoBehaviour
                     int MaxVers = 0;
 
                     Int32.TryParse(tmpVersionNUMs[i], out AIDVers);
-                    Int32.TryParse(tmpMinVersionNumbers[i], out MinVers);
-                    Int32.TryParse(tmpMaxVersionNumbers[i], out MaxVers);
+                    Int32.TryParse((i < tmpMinVersionNumbers.Length) ? tmpMinVersionNumbers[i] : "0", out MinVers);
+                    Int32.TryParse((i < tmpMaxVersionNumbers.Length) ? tmpMaxVersionNumbers[i] : "0", out MaxVers);
 
-                    if (AIDVers > MinVers) // Once any number is greater than the min value we are compatible
+                    if (!bMinDecided && AIDVers != MinVers) // The first number that differs from the min decides if we are above it
                     {
-                        bAboveMin = true;
+                        bAboveMin = AIDVers > MinVers;
+                        bMinDecided = true;
                     }
-                    if (AIDVers < MaxVers) // Once any number is less than the max version we are compatible
+                    if (!bMaxDecided && AIDVers != MaxVers) // The first number that differs from the max decides if we are below it
                     {
-                        bBelowMax = true;
+                        bBelowMax = AIDVers < MaxVers;
+                        bMaxDecided = true;
                     }
                 }
 
@@ -656,23 +668,28 @@ public class AIDSoftwareUpdate : MonoBehaviour
             string[] tmpMaxVersionNumbers = tmpAIDMaxVersion.Split('.');
             bool bAboveMin = false;
             bool bBelowMax = false;
+            bool bMinDecided = false;
+            bool bMaxDecided = false;
 
             for (int j = 0; j < tmpAIDVersionNUMs.Length; j++)
             {
                 int AIDVers = 0;
                 int MinVers = 0;
                 int MaxVers = 0;
+                bool bLastNumber = (j == tmpAIDVersionNUMs.Length - 1);
 
                 Int32.TryParse(tmpAIDVersionNUMs[j], out AIDVers);
-                Int32.TryParse(tmpMinVersionNumbers[j], out MinVers);
-                Int32.TryParse(tmpMaxVersionNumbers[j], out MaxVers);
-                if (AIDVers >= MinVers)
+                Int32.TryParse((j < tmpMinVersionNumbers.Length) ? tmpMinVersionNumbers[j] : "0", out MinVers);
+                Int32.TryParse((j < tmpMaxVersionNumbers.Length) ? tmpMaxVersionNumbers[j] : "0", out MaxVers);
+                if (!bMinDecided && (AIDVers != MinVers || bLastNumber)) // The first number that differs decides, all equal is at the min
                 {
-                    bAboveMin = true;
+                    bAboveMin = AIDVers >= MinVers;
+                    bMinDecided = true;
                 }
-                if (AIDVers <= MaxVers)
+                if (!bMaxDecided && (AIDVers != MaxVers || bLastNumber)) // The first number that differs decides, all equal is at the max
                 {
-                    bBelowMax = true;
+                    bBelowMax = AIDVers <= MaxVers;
+                    bMaxDecided = true;
                 }
                 if (bAboveMin && bBelowMax)
                 {
