@@ -222,6 +222,7 @@ namespace Apogee.Comms
       else if (_apogeeComms != this)
       {
         Destroy(this);
+        return;
       }
 
       Init();
@@ -407,9 +408,14 @@ namespace Apogee.Comms
               bool isDifferent = false;
               for (int idx = 0; idx < latestVer.Length; idx++)
               {
-                if (latestVer[idx] == "N/A" || int.Parse(latestVer[idx]) > int.Parse(currentVer[idx]))
+                int iCurrentVer = (idx < currentVer.Length) ? int.Parse(currentVer[idx]) : 0;
+                if (latestVer[idx] == "N/A" || int.Parse(latestVer[idx]) > iCurrentVer)
                 {
                   isDifferent = true;
+                  break;
+                }
+                if (int.Parse(latestVer[idx]) < iCurrentVer)
+                {
                   break;
                 }
               }
@@ -442,7 +448,10 @@ namespace Apogee.Comms
           {
             API_Table.lsDeviceIP = new List<string>();
           }
-          API_Table.lsDeviceIP.Add(sStoredIPAddress);
+          if (!API_Table.lsDeviceIP.Contains(sStoredIPAddress))
+          {
+            API_Table.lsDeviceIP.Add(sStoredIPAddress);
+          }
 
 
           if (!bWasConnected)
@@ -1685,43 +1694,47 @@ namespace Apogee.Comms
           break;
         case "ClubCameraIntialized":
           var initialClubCameraStatus = json.Property("Details").Value.ToObject<JObject>();
-          if (API_Table.bClubCamera_Init != API_Table.bClubCamera_Init || !bReceivedClubCameraIntialized)
+          bool bClubCameraInit = initialClubCameraStatus.Property("Initialized").Value.ToObject<bool>();
+          if (API_Table.bClubCamera_Init != bClubCameraInit || !bReceivedClubCameraIntialized)
           {
-            logs.Log(eSeverity.eInformation, "Club camera status.  Initialized: " + API_Table.bClubCamera_Init, true);
+            logs.Log(eSeverity.eInformation, "Club camera status.  Initialized: " + bClubCameraInit, true);
           }
-          API_Table.bClubCamera_Init = initialClubCameraStatus.Property("Initialized").Value.ToObject<bool>();
+          API_Table.bClubCamera_Init = bClubCameraInit;
           bReceivedClubCameraIntialized = true;
           break;
         case "BallCameraIntialized":
-          if ((API_Table.bBallCamera_Init != API_Table.bBallCamera_Init) || !bReceivedBallCameraIntialized)
-          {
-            logs.Log(eSeverity.eInformation, "Ball camera status.  Initialized: " + API_Table.bBallCamera_Init, true);
-          }
           var initialBallCameraStatus = json.Property("Details").Value.ToObject<JObject>();
-          API_Table.bBallCamera_Init = initialBallCameraStatus.Property("Initialized").Value.ToObject<bool>();
+          bool bBallCameraInit = initialBallCameraStatus.Property("Initialized").Value.ToObject<bool>();
+          if ((API_Table.bBallCamera_Init != bBallCameraInit) || !bReceivedBallCameraIntialized)
+          {
+            logs.Log(eSeverity.eInformation, "Ball camera status.  Initialized: " + bBallCameraInit, true);
+          }
+          API_Table.bBallCamera_Init = bBallCameraInit;
           bReceivedBallCameraIntialized = true;
           break;
 
         case "LeftClubCameraIntialized":
           initialClubCameraStatus = json.Property("Details").Value.ToObject<JObject>();
-          if (API_Table.bLeftClubCamera_Init != API_Table.bLeftClubCamera_Init ||
+          bClubCameraInit = initialClubCameraStatus.Property("Initialized").Value.ToObject<bool>();
+          if (API_Table.bLeftClubCamera_Init != bClubCameraInit ||
             !bReceivedLeftClubCameraIntialized)
           {
             logs.Log(eSeverity.eInformation, "Left Club camera status.  Initialized: "
-              + API_Table.bLeftClubCamera_Init, true);
+              + bClubCameraInit, true);
           }
-          API_Table.bLeftClubCamera_Init = initialClubCameraStatus.Property("Initialized").Value.ToObject<bool>();
+          API_Table.bLeftClubCamera_Init = bClubCameraInit;
           bReceivedLeftClubCameraIntialized = true;
           break;
         case "LeftBallCameraIntialized":
-          if ((API_Table.bLeftBallCamera_Init != API_Table.bLeftBallCamera_Init)
+          initialBallCameraStatus = json.Property("Details").Value.ToObject<JObject>();
+          bBallCameraInit = initialBallCameraStatus.Property("Initialized").Value.ToObject<bool>();
+          if ((API_Table.bLeftBallCamera_Init != bBallCameraInit)
             || !bReceivedLeftBallCameraIntialized)
           {
             logs.Log(eSeverity.eInformation, "Ball camera status.  Initialized: " +
-              API_Table.bLeftBallCamera_Init, true);
+              bBallCameraInit, true);
           }
-          initialBallCameraStatus = json.Property("Details").Value.ToObject<JObject>();
-          API_Table.bLeftBallCamera_Init = initialBallCameraStatus.Property("Initialized").Value.ToObject<bool>();
+          API_Table.bLeftBallCamera_Init = bBallCameraInit;
           bReceivedLeftBallCameraIntialized = true;
           break;
         case "SystemDateTime":
