@@ -2,12 +2,14 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading.Tasks;
 using ApogeeDevice;
 using Apogee.Comms;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using VSDashboardLogs;
 using Xunit;
 
 namespace AID.Tests
@@ -132,6 +134,21 @@ namespace AID.Tests
             Assert.DoesNotContain(entries, e => e.Key.StartsWith("APOGEE_Logs/") && e.Key.Length > 12);
             Assert.Contains(entries, e => e.Key.StartsWith("VS_Dashboard_Log_"));
             Assert.Equal("NOSERIAL", (string)JObject.Parse((string)header["Details"])["Device"]);
+        }
+
+        [Fact]
+        public void LeavingTheFormWhileItSendsLeavesTheLogFree()
+        {
+            App.StartDashboard();
+            EmailForm form = OpenSupport();
+            form.txtEmail.text = "ann@example.com";
+            form.SendEmailButton();
+            App.RunFor(0.5f);
+            App.Find<NavigationFunctions>().ReturnToMainMenu();
+            App.RunFor(0.2f);
+
+            VSDashboardLogging logs = App.Find<VSDashboardLogging>();
+            Assert.True(Task.Run(() => logs.Log(VSDashboardLogging.eSeverity.eInformation, "Still logging")).Wait(5000));
         }
 
         [Fact]

@@ -307,7 +307,6 @@ public class EmailForm : MonoBehaviour
     IEnumerator WaitToSendEmail()
     {
         bSendingEMail = true;
-        lock (VSDashboardLogging.logLock)
         {
             yield return new WaitForSeconds(2);
             string sDevice;
@@ -369,7 +368,10 @@ public class EmailForm : MonoBehaviour
                 {
                     File.Delete(FullZipFilePath);
                 }
-                ZipUtility.CompressFolderToZip(FullZipFilePath, null, SelectedDirectory.FullName);
+                lock (VSDashboardLogging.logLock)
+                {
+                    ZipUtility.CompressFolderToZip(FullZipFilePath, null, SelectedDirectory.FullName);
+                } // releases lock for apogee.
 
             }
             catch (Exception excZip)
@@ -441,7 +443,7 @@ public class EmailForm : MonoBehaviour
                 }
             }
             
-        } // releases lock for apogee.
+        }
         bSendingEMail = false;
 
     }
