@@ -166,11 +166,11 @@ public class NavigationFunctions : MonoBehaviour
             if(API_Table.bDualTee)
             {
                 if(API_Table.bRightNeedsCalibration && API_Table.bLeftNeedsCalibration)
-                    CalibrationWarning.GetComponentInChildren<Text>().text = "DUAL APOGEE IS NOT CALIBRATED";
+                    CalibrationWarning.GetComponentInChildren<Text>(true).text = "DUAL APOGEE IS NOT CALIBRATED";
                 else if (API_Table.bRightNeedsCalibration)
-                    CalibrationWarning.GetComponentInChildren<Text>().text = "RIGHT APOGEE IS NOT CALIBRATED";
+                    CalibrationWarning.GetComponentInChildren<Text>(true).text = "RIGHT APOGEE IS NOT CALIBRATED";
                 else if (API_Table.bLeftNeedsCalibration)
-                    CalibrationWarning.GetComponentInChildren<Text>().text = "LEFT APOGEE IS NOT CALIBRATED";
+                    CalibrationWarning.GetComponentInChildren<Text>(true).text = "LEFT APOGEE IS NOT CALIBRATED";
             }
 
             CalibrationWarning.SetActive(API_Table.bNeedsCalibration || API_Table.bSettingsFileMismatch);

@@ -173,10 +173,10 @@ namespace UnityEngine
             return null;
         }
 
-        public T GetComponentInChildren<T>()
+        public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             var found = new List<T>();
-            Collect(found, false, true);
+            Collect(found, includeInactive, true);
             return found.Count > 0 ? found[0] : default(T);
         }
 
