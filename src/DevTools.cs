@@ -198,8 +198,10 @@ public class DevTools : MonoBehaviour
             return;
         }
 
+        float fValue;
+
         // Club Speed
-        if (float.Parse(fClubSpeed.text) > 100 || float.Parse(fClubSpeed.text) < 0)
+        if (!float.TryParse(fClubSpeed.text, out fValue) || fValue > 100 || fValue < 0)
             fClubSpeed.image.color = InvalidColor;
         else
         {
@@ -208,7 +210,7 @@ public class DevTools : MonoBehaviour
         }
 
         // Club Face Angle
-        if (float.Parse(fClubFaceAngle.text) > 360 || float.Parse(fClubFaceAngle.text) < 0)
+        if (!float.TryParse(fClubFaceAngle.text, out fValue) || fValue > 360 || fValue < 0)
             fClubFaceAngle.image.color = InvalidColor;
         else
         {
@@ -217,7 +219,7 @@ public class DevTools : MonoBehaviour
         }
 
         // Club Path Angle
-        if (float.Parse(fClubPathAngle.text) > 360 || float.Parse(fClubPathAngle.text) < 0)
+        if (!float.TryParse(fClubPathAngle.text, out fValue) || fValue > 360 || fValue < 0)
             fClubPathAngle.image.color = InvalidColor;
         else
         {
@@ -226,7 +228,7 @@ public class DevTools : MonoBehaviour
         }
 
         // Ball Speed
-        if (float.Parse(fBallSpeed.text) > 100 || float.Parse(fBallSpeed.text) < 0)
+        if (!float.TryParse(fBallSpeed.text, out fValue) || fValue > 100 || fValue < 0)
             fBallSpeed.image.color = InvalidColor;
         else
         {
@@ -235,7 +237,7 @@ public class DevTools : MonoBehaviour
         }
 
         // Launch Angle
-        if (float.Parse(fLaunchAngle.text) > 360 || float.Parse(fLaunchAngle.text) < 0)
+        if (!float.TryParse(fLaunchAngle.text, out fValue) || fValue > 360 || fValue < 0)
             fLaunchAngle.image.color = InvalidColor;
         else
         { 
