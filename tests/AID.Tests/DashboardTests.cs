@@ -192,6 +192,15 @@ namespace AID.Tests
             API_Table.bBallCamera_Init = false;
             App.RunFor(0.2f);
             Assert.True(cameraWarning.activeSelf);
+
+            // A left-handed dual tee shows the left unit's cameras and their overheating.
+            API_Table.bDualTee = true;
+            API_Table.bRightHanded = false;
+            API_Table.bLeftClubCamera_Init = API_Table.bLeftBallCamera_Init = true;
+            API_Table.bLeftCenterCameraOverheating = true;
+            App.RunFor(0.2f);
+            Assert.True(App.Shown("CenterCamera_Overheating"));
+            Assert.False(App.Shown("OffsetCamera_Overheating"));
         }
 
         [Fact]
@@ -207,6 +216,12 @@ namespace AID.Tests
             App.RunFor(1.2f);
             Assert.True(App.Shown("AdjustmentsSection"));
             Assert.Equal(0f, float.Parse(devTools.fClubSpeed.text));
+
+            devTools.fLaunchAngle.text = "";
+            devTools.ApplyValues();
+            Assert.True(App.Shown("ValidityWarning"));
+            Assert.Equal(devTools.InvalidColor, devTools.fLaunchAngle.image.color);
+            Assert.False(API_Table.bApplyDeveloperKitSettings);
 
             devTools.fClubSpeed.text = "150";
             devTools.fLaunchAngle.text = "2";

@@ -20,6 +20,8 @@ public class CameraSystem : MonoBehaviour
     // System ON, Left/Right(Camera 1), Right/Left(Camera 2)
     private bool bCamera1_Status; // True = Online - False = Offline
     private bool bCamera2_Status; // True = Online - False = Offline
+    private bool bOffsetCamera_Overheating; // Overheat flag of the shown side's offset camera
+    private bool bCenterCamera_Overheating; // Overheat flag of the shown side's center camera
     public Image Camera_1; // Left right top camera
     public Image Camera_2; // Left right bottom camera
     public Image Camera1_Status; // Left right top camera status
@@ -45,9 +47,13 @@ public class CameraSystem : MonoBehaviour
         if (API_Table.bDualTee && !API_Table.bRightHanded) {
             bCamera1_Status = API_Table.bLeftClubCamera_Init;
             bCamera2_Status = API_Table.bLeftBallCamera_Init;
+            bOffsetCamera_Overheating = API_Table.bLeftOffsetCameraOverheating;
+            bCenterCamera_Overheating = API_Table.bLeftCenterCameraOverheating;
         }else{
             bCamera1_Status = API_Table.bClubCamera_Init;
             bCamera2_Status = API_Table.bBallCamera_Init;
+            bOffsetCamera_Overheating = API_Table.bOffsetCameraOverheating;
+            bCenterCamera_Overheating = API_Table.bCenterCameraOverheating;
         }
     }
 
@@ -98,7 +104,7 @@ public class CameraSystem : MonoBehaviour
             Camera_1.transform.rotation = Quaternion.Euler(0f, 0f, 0f);
 
             // Remove Warning Flag
-            if(bCamera2_Status && (API_Table.bOffsetCameraOverheating == false || API_Table.bCenterCameraOverheating == false)) {
+            if(bCamera2_Status && (bOffsetCamera_Overheating == false || bCenterCamera_Overheating == false)) {
                 Warning.SetActive(false);
             }
         } else // Offline 
@@ -123,7 +129,7 @@ public class CameraSystem : MonoBehaviour
             Camera_2.transform.rotation = Quaternion.Euler(0f, 0f, 0f);
 
             // Remove Warning Flag
-            if (bCamera1_Status && (API_Table.bOffsetCameraOverheating == false || API_Table.bCenterCameraOverheating == false)) {
+            if (bCamera1_Status && (bOffsetCamera_Overheating == false || bCenterCamera_Overheating == false)) {
                 Warning.SetActive(false);
             }
         } else // Offline
@@ -139,7 +145,7 @@ public class CameraSystem : MonoBehaviour
         }
 
         // Offset Camera Overheat
-        if(API_Table.bOffsetCameraOverheating == true) {
+        if(bOffsetCamera_Overheating == true) {
             Warning.SetActive(true);
             OffsetCamera_Overheating.SetActive(true);
         } else if (bCamera1_Status && bCamera2_Status) {
@@ -147,7 +153,7 @@ public class CameraSystem : MonoBehaviour
         }
 
         // Center Camera Overheat
-        if (API_Table.bCenterCameraOverheating == true) {
+        if (bCenterCamera_Overheating == true) {
             Warning.SetActive(true);
             CenterCamera_Overheating.SetActive(true);
         }else if (bCamera1_Status && bCamera2_Status) {
