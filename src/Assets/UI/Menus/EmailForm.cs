@@ -431,6 +431,7 @@ public class EmailForm : MonoBehaviour
             finally
             {
                 NavigationFunctions.bLoading = false;
+                bSendingEMail = false;
                 if (bSuccessfulLogSend)
                 {
                     //email sent successfully
@@ -444,7 +445,6 @@ public class EmailForm : MonoBehaviour
             }
             
         }
-        bSendingEMail = false;
 
     }
 
