@@ -358,7 +358,7 @@ public class EmailForm : MonoBehaviour
 
             DirectoryInfo SelectedDirectory = new DirectoryInfo(Path.Combine(ApogeeComms.primaryLogDirectory.FullName, ApogeeComms.sSubmittedLogsFilePath));
 
-            m_sCurrentZipFileName = sName + "_" + string.Format("{0:dd-MMM-yyyy_hh-mm-ss}", DateTime.Now) +
+            m_sCurrentZipFileName = string.Join("_", sName.Split(Path.GetInvalidFileNameChars())) + "_" + string.Format("{0:dd-MMM-yyyy_hh-mm-ss}", DateTime.Now) +
                            "_APOGEE_LOGs.zip";
             string FullZipFilePath = Path.Combine(ApogeeComms.primaryLogDirectory.FullName, m_sCurrentZipFileName);
 
