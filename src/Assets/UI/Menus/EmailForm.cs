@@ -583,7 +583,7 @@ public class EmailForm : MonoBehaviour
                 if (iLogCount > 6)
                 {
 
-                    for (int i = 0; i < 5; i++)
+                    for (int i = 0; i < 6; i++)
                     {
                         File.Copy(sortedFileList[i].ToString(), Path.Combine(ApogeeComms.primaryLogDirectory.FullName, ApogeeComms.sSubmittedLogsFilePath) + "\\" + Path.GetFileName(sortedFileList[i].ToString()), true);
                         UnityEngine.Debug.Log("A total of 6 logs (max) were collected and bundled to be sent!");
