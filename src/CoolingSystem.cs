@@ -12,7 +12,7 @@ public class CoolingSystem : MonoBehaviour
     public Image imgFan1;
     public Image imgFan2;
 
-    private Color FanColor_Warning = new Color(255f, 154f, 000f, 0.75f);
+    private Color FanColor_Warning = new Color(255f / 255f, 154f / 255f, 000f, 0.75f);
     private Color FanColor_Failure = new Color(255f, 000f, 000f, 0.75f);
     private Color FanColor_Normal = new Color(255f, 255f, 255f, 0.75f);
     private Color FanColor_Null = new Color(255f, 255f, 255f, 0.25f);
@@ -44,7 +44,7 @@ public class CoolingSystem : MonoBehaviour
 
     private Color TempColor_Warning = new Color(255f, 000f, 000f, 1.00f);
     private Color TempColor_Normal = new Color(000f, 255f, 000f, 1.00f);
-    private Color TempColor_Cold = new Color(000f, 100f, 255f, 1.00f);
+    private Color TempColor_Cold = new Color(000f, 100f / 255f, 255f / 255f, 1.00f);
     private Color TempColor_Null = new Color(255f, 255f, 255f, 0.00f);
     private Color TempTextColor_Null = new Color(255f, 255f, 255f, 0.25f);
 
