@@ -162,7 +162,7 @@ public class CoolingSystem : MonoBehaviour
             imgFan1.transform.localScale = new Vector3(
             Mathf.Lerp(0.8f, 1f, Mathf.PingPong(Time.time * 3f, 1f)), // Min scale X is 80%
             Mathf.Lerp(0.8f, 1f, Mathf.PingPong(Time.time * 3f, 1f)), // Min scale Y is 80%
-            transform.localScale.z); // Keep Z scale unchanged
+            imgFan1.transform.localScale.z); // Keep Z scale unchanged
             bFan1Failure = true;
             bFan1Warning = false;
         }
@@ -189,7 +189,7 @@ public class CoolingSystem : MonoBehaviour
             imgFan2.transform.localScale = new Vector3(
             Mathf.Lerp(0.8f, 1f, Mathf.PingPong(Time.time * 3f, 1f)), // Min scale X is 80%
             Mathf.Lerp(0.8f, 1f, Mathf.PingPong(Time.time * 3f, 1f)), // Min scale Y is 80%
-            transform.localScale.z); // Keep Z scale unchanged
+            imgFan2.transform.localScale.z); // Keep Z scale unchanged
             bFan2Warning = false;
             bFan2Failure = true;
         }
