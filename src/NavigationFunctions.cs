@@ -298,7 +298,7 @@ public class NavigationFunctions : MonoBehaviour
         else
         {
             UnityEngine.Debug.Log("Attampeting to launch Wizard Application Externally...");
-            System.Diagnostics.Process process = new System.Diagnostics.Process();
+            using System.Diagnostics.Process process = new System.Diagnostics.Process();
             process.StartInfo.FileName = @"C:/Program Files/QualeLin/Apogee/Apogee Calibration Wizard/Apogee_Wizard.exe";
 
             if (File.Exists(process.StartInfo.FileName))
