@@ -34,6 +34,7 @@ public class DocumentationSystem : MonoBehaviour
         public string name;
     }
     List<HowToVideoButtonData> m_howVideoToButtons = new List<HowToVideoButtonData>();
+    IEnumerator m_animationPromptDelay;
 
     void Start()
     {
@@ -120,7 +121,9 @@ public class DocumentationSystem : MonoBehaviour
         DocumentMaster.SetActive(true);
         Document1.SetActive(true);
         CloseDocs.SetActive(true);
-        StartCoroutine(AnimationPromptEnableDelay());
+        if (m_animationPromptDelay != null)
+            StopCoroutine(m_animationPromptDelay);
+        StartCoroutine(m_animationPromptDelay = AnimationPromptEnableDelay());
     }
     
     /// <summary>
@@ -132,7 +135,9 @@ public class DocumentationSystem : MonoBehaviour
         DocumentMaster.SetActive(true);
         Document2.SetActive(true);
         CloseDocs.SetActive(true);
-        StartCoroutine(AnimationPromptEnableDelay());
+        if (m_animationPromptDelay != null)
+            StopCoroutine(m_animationPromptDelay);
+        StartCoroutine(m_animationPromptDelay = AnimationPromptEnableDelay());
     }
     
     /// <summary>
@@ -144,7 +149,9 @@ public class DocumentationSystem : MonoBehaviour
         DocumentMaster.SetActive(true);
         Document3.SetActive(true);
         CloseDocs.SetActive(true);
-        StartCoroutine(AnimationPromptEnableDelay());
+        if (m_animationPromptDelay != null)
+            StopCoroutine(m_animationPromptDelay);
+        StartCoroutine(m_animationPromptDelay = AnimationPromptEnableDelay());
     }
     
     /// <summary>
