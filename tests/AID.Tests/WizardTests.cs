@@ -207,6 +207,42 @@ namespace AID.Tests
             Assert.Equal("CALIBRATE RIGHT SIDE", m_wizard.CalibrateOtherSideButton.GetComponentInChildren<Text>().text);
         }
 
+        // A lighting page opened again after its success: the device's new scan, ending (three real seconds, frames of
+        // 0.3 s real) before the page first looks at it (two frame seconds), still lights the page and shows Next.
+        [Theory]
+        [InlineData("gs")]
+        [InlineData("standard")]
+        public void LightingPageOpenedAgainShowsTheNewSuccess(string sTemplate)
+        {
+            Launch("set template " + sTemplate);
+            WizardNavigationSystem wizard = m_wizard;
+            ToAlignment();
+            Press(wizard.Step3b_AlignmentAdjust, wizard.NavigateTo_Step4a);
+            GameObject page = wizard.Step4Bb_BallCameraLightingAdjust;
+            if (sTemplate == "gs")
+            {
+                Press(page, wizard.NavigateTo_Step5a);
+                wizard.NavigateTo_Step4b();
+            }
+            else
+            {
+                page = wizard.Step5b_ClubCameraLightingAdjust;
+                for (int i = 0; i < 2; i++)
+                {
+                    Press(wizard.Step4Aa_RemoveTemplate, wizard.NavigateTo_Step4b);
+                    Press(wizard.Step4Ab_BallCameraLightingAdjust, wizard.NavigateTo_Step5a);
+                    Press(wizard.Step5Aa_RemoveBall, wizard.NavigateTo_Step5b);
+                    if (i == 0)
+                    {
+                        Press(page, wizard.NavigateBackFromClubCameraLighting);
+                    }
+                }
+            }
+            Assert.True(App.RunUntil(() => (sTemplate == "gs" ? API_Table.eOffsetCameraLightingState : API_Table.eCenterCameraLightingState)
+                == API_Table.ComponentStates.SUCCESS, 1.5f, 300));
+            Press(page, () => { });
+        }
+
         [Fact]
         public void ThirtyMinutesIdleReturnsToTheDashboardWithItsMessage()
         {

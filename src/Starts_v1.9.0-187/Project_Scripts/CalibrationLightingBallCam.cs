@@ -81,6 +81,7 @@ public class CalibrationLightingBallCam : MonoBehaviour
         EstablishConnections();
 
         API_Table.eOffsetCameraLightingState = API_Table.ComponentStates.THINKING;
+        OffsetCameraLightingStoredState = API_Table.ComponentStates.THINKING;
         apogeeComms.SendAutoGreyscaleAdjustment(true, true);
         
         if (NextButton != null)

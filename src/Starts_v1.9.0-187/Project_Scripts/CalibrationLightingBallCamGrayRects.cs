@@ -85,6 +85,7 @@ public class CalibrationLightingBallCamGrayRects : MonoBehaviour
         EstablishConnections();
 
         API_Table.eOffsetCameraLightingState = API_Table.ComponentStates.THINKING;
+        OffsetCameraLightingStoredState = API_Table.ComponentStates.THINKING;
         apogeeComms.SendAutoGreyscaleAdjustment(true, true);
 
         if (NextButton != null)

@@ -76,6 +76,7 @@ public class CalibrationLightingClubCam : MonoBehaviour
 
         index = 0;
         fRecheckTimer = 0f;
+        fCurrentTime = Time.time;
         bTimedOut = false;
 
         StartCoroutine(Timeout());
@@ -83,6 +84,7 @@ public class CalibrationLightingClubCam : MonoBehaviour
         EstablishConnections();
 
         API_Table.eCenterCameraLightingState = API_Table.ComponentStates.THINKING;
+        CenterCameraLightingStoredState = API_Table.ComponentStates.THINKING;
         SendRestartAutoGrayscale();
         
         if (NextButton != null)
