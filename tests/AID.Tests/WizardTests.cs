@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Apogee.Comms;
 using ApogeeDevice;
 using UnityEngine;
@@ -105,8 +106,14 @@ namespace AID.Tests
         public void AlignmentShowsBothCamerasAndFailsUntilTheTemplateIsSquare()
         {
             Launch("set square off");
+            App.RunFor(30, 10); // half a minute on the welcome page first
             ToAlignment();
             CalibrationAlignmentCheck page = m_wizard.Step3b_AlignmentAdjust.GetComponent<CalibrationAlignmentCheck>();
+            // the device's misalignment, seconds after the page opens, shows as a failure only after the page's 30 s grace
+            float fOpened = Time.time;
+            Assert.True(App.RunUntil(() => API_Table.eCenterCameraAligned == API_Table.ComponentStates.FAIL, 20, 100));
+            App.RunFor(3, 100);
+            Assert.True(Time.time - fOpened < 25 && page.CenterCameraAlignedThinking.activeSelf && !page.CenterCameraAlignedFail.activeSelf);
             Assert.True(App.RunUntil(() => page.CenterCameraImage.texture?.width == 16 && page.OffsetCameraImage.texture.height == 12, 20));
 
             Assert.True(App.RunUntil(() => page.CenterCameraAlignedFail.activeSelf && page.OffsetCameraAlignedFail.activeSelf, 60));
@@ -115,6 +122,22 @@ namespace AID.Tests
             m_device.HandleConsoleLine("set square on");
             Assert.True(App.RunUntil(() => page.NextButton.activeSelf, 30));
             Assert.True(page.CenterCameraAlignedSuccess.activeSelf && page.OffsetCameraAlignedSuccess.activeSelf);
+        }
+
+        // The alignment page's image loaders read the file they are given, wherever the camera images are kept.
+        [Fact]
+        public void AlignmentImagesLoadFromTheGivenFile()
+        {
+            App.Start();
+            App.RunFor(0.5f);
+            string sImage = Path.Combine(Application.persistentDataPath, "Center_image.png");
+            using (Stream stream = typeof(Device).Assembly.GetManifestResourceStream("ApogeeDevice.BlankCamera.png"))
+            using (FileStream file = File.Create(sImage))
+            {
+                stream.CopyTo(file);
+            }
+            Assert.Equal((16, 12), (CalibrationAlignmentCheck.LoadCenterPNG(sImage)?.width, CalibrationAlignmentCheck.LoadOffsetPNG(sImage)?.height));
+            Assert.Null(CalibrationAlignmentCheck.LoadCenterPNG(sImage + ".missing"));
         }
 
         [Fact]

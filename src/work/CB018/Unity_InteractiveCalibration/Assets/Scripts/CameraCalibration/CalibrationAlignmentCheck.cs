@@ -165,6 +165,8 @@ public class CalibrationAlignmentCheck : MonoBehaviour {
         OffsetCameraAlignedSuccess.SetActive(false);
         fStartupTimer = 0.0f;
         fAllowToFailTimer = 0.0f;
+        fCurrentTime = Time.time;
+        bWaitingToCheck = true;
         if (NextButton != null) { NextButton.SetActive(false); }
         CriticalAlignmentButton.SetActive(false);
         CriticalAlignmentButton_ForDev.SetActive(false);
@@ -231,7 +233,7 @@ public class CalibrationAlignmentCheck : MonoBehaviour {
     {
 
         Texture2D tex = null;
-        if (System.IO.File.Exists(Path.Combine(Apogee.Comms.ApogeeComms.primaryLogDirectory.FullName, ApogeeComms.sCameraOffsetImageFilePath)))
+        if (System.IO.File.Exists(filePath))
         {
 
             byte[] fileData;
@@ -248,7 +250,7 @@ public class CalibrationAlignmentCheck : MonoBehaviour {
     {
 
         Texture2D tex = null;
-        if (System.IO.File.Exists(Path.Combine(Apogee.Comms.ApogeeComms.primaryLogDirectory.FullName, ApogeeComms.sCameraOffsetImageFilePath)))
+        if (System.IO.File.Exists(filePath))
         {
 
             byte[] fileData;
@@ -351,7 +353,7 @@ public class CalibrationAlignmentCheck : MonoBehaviour {
                 OffsetCameraAlignedThinking.SetActive(false);
                 OffsetCameraAlignedFail.SetActive(false);
                 OffsetCameraAlignedSuccess.SetActive(true);
-                if (CameraFeeds_CustomerMode != null && CameraFeeds_CustomerMode.activeInHierarchy == true)
+                if (CameraFeeds_CustomerMode != null && CameraFeeds_CustomerMode.activeInHierarchy == true && bCenterCameraSuccess == true)
                 {
                     CenterCameraAlignedThinking_Single.SetActive(false);
                     CenterCameraAlignedFail_Single.SetActive(false);
@@ -366,7 +368,7 @@ public class CalibrationAlignmentCheck : MonoBehaviour {
                 OffsetCameraAlignedThinking.SetActive(true);
                 OffsetCameraAlignedFail.SetActive(false);
                 OffsetCameraAlignedSuccess.SetActive(false);
-                if (CameraFeeds_CustomerMode != null && CameraFeeds_CustomerMode.activeInHierarchy == true)
+                if (CameraFeeds_CustomerMode != null && CameraFeeds_CustomerMode.activeInHierarchy == true && bCenterCameraSuccess == true)
                 {
                     CenterCameraAlignedThinking_Single.SetActive(true);
                     CenterCameraAlignedFail_Single.SetActive(false);
@@ -381,7 +383,7 @@ public class CalibrationAlignmentCheck : MonoBehaviour {
                 OffsetCameraAlignedThinking.SetActive(false);
                 OffsetCameraAlignedFail.SetActive(true);
                 OffsetCameraAlignedSuccess.SetActive(false);
-                if (CameraFeeds_CustomerMode != null && CameraFeeds_CustomerMode.activeInHierarchy == true)
+                if (CameraFeeds_CustomerMode != null && CameraFeeds_CustomerMode.activeInHierarchy == true && bCenterCameraSuccess == true)
                 {
                     CenterCameraAlignedThinking_Single.SetActive(false);
                     CenterCameraAlignedFail_Single.SetActive(true);
@@ -693,12 +695,9 @@ public class CalibrationAlignmentCheck : MonoBehaviour {
         apogeeComms.SendStartCriticalAlignment();
 
         //Condition: If the left CTRL Key and the left ALT Key are pressed, run in manufacturing mode.
-        if (Input.GetKey(KeyCode.LeftControl))
+        if (Input.GetKey(KeyCode.LeftControl) && Input.GetKey(KeyCode.LeftAlt))
         {
-            if (Input.GetKey(KeyCode.LeftAlt))
-            {
-                CriticalAlingmentWarning_Manufacturing.SetActive(true);
-            }
+            CriticalAlingmentWarning_Manufacturing.SetActive(true);
         }
         else
         {
