@@ -128,6 +128,7 @@ public class WizardNavigationSystem : MonoBehaviour
     public static bool bErrorState = false;
 
     bool bCheckingForTimeout = false;
+    int iTimeoutCounterRuns = 0;
 
     public static bool bCriticalAlginmentDevData = false;
 
@@ -178,7 +179,7 @@ public class WizardNavigationSystem : MonoBehaviour
 
         apogeeComms.SendCalbrating();
 
-        fCurrentTime = (float)System.DateTime.Now.Millisecond;
+        fCurrentTime = Time.time;
 
         
         m_pToggleGroup[0] = toggle1;
@@ -1447,6 +1448,10 @@ public class WizardNavigationSystem : MonoBehaviour
                     DisconnectWarning.SetActive(true);
                 }
             }
+            else
+            {
+                fDisconnectedTimer = 0;
+            }
 
             CheckNavigation();
         }
@@ -1775,10 +1780,11 @@ public class WizardNavigationSystem : MonoBehaviour
 
     IEnumerator TimeoutCounter()
     {
+        int iRun = ++iTimeoutCounterRuns;
         //30 Minute timeout timer
         yield return new WaitForSeconds(1800);
 
-        if (bCheckingForTimeout)
+        if (bCheckingForTimeout && iRun == iTimeoutCounterRuns)
         {
             CloseWizardOnTimeout();
         }
@@ -1797,6 +1803,7 @@ public class WizardNavigationSystem : MonoBehaviour
             {
                 installPath = subKey.GetValue("Path");
                 bE6ConnectInstalled = installPath != null;
+                subKey.Close();
             }
             else
             {
@@ -1810,6 +1817,7 @@ public class WizardNavigationSystem : MonoBehaviour
             {
                 installPath = subKey.GetValue("InstallPath");
                 bE6ApexInstalled = installPath != null;
+                subKey.Close();
             }
             else
             {

@@ -258,7 +258,7 @@ public class CalibrationTestShot : MonoBehaviour
                 if( dotProduct != 1) {
                     isBackSpinResultOrth = false;
                     vSpinAxisOrtho = vSpinAxis - (dotProduct * vLaunchVector);
-                    Vector3.Normalize(vSpinAxisOrtho);
+                    vSpinAxisOrtho = Vector3.Normalize(vSpinAxisOrtho);
                 }
 
                 float fSpinRate = (m_bUseBallSpeed) ? (float)API_Table.shotData.BallData.BallSpeed * FPS_TO_MPH : (API_Table.shotData.ClubData.ClubHeadSpeed * FPS_TO_MPH);
@@ -326,6 +326,9 @@ public class CalibrationTestShot : MonoBehaviour
                     if(API_Table.shotData.BallData.SideSpin > 1900) {
                         System.Random random = new System.Random();
                         API_Table.shotData.BallData.SideSpin = 1900 + random.Next(1, 30);
+                    }else if(API_Table.shotData.BallData.SideSpin < -1900) {
+                        System.Random random = new System.Random();
+                        API_Table.shotData.BallData.SideSpin = -1900 - random.Next(1, 30);
                     }
                 }
 
