@@ -9,7 +9,7 @@ using Xunit;
 
 namespace AID.Tests
 {
-    // Issue 2: the dashboard with no device connected.
+    // The dashboard with no device connected.
     public class DashboardTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace AID.Tests
 {
-    // Issue 3: the dashboard's jobs through the real ApogeeComms and the device stand-in.
+    // The dashboard's jobs through the real ApogeeComms and the device stand-in.
     // Frames run at 10 ms real time each (RunUntil's default) so that the device's ping, once a real second,
     // stays inside ApogeeComms's 30 s ping limit.
     public class DeviceLinkTests : IDisposable

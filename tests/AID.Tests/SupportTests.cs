@@ -14,7 +14,7 @@ using Xunit;
 
 namespace AID.Tests
 {
-    // Issue 6: the Support menu's log package, with and without the device stand-in, posted to the support server.
+    // The Support menu's log package, with and without the device stand-in, posted to the support server.
     public class SupportTests : IDisposable
     {
         private readonly string m_sFolder = Path.Combine(App.sRoot, "support-" + Guid.NewGuid().ToString("N"));

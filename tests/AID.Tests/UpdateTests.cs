@@ -11,7 +11,7 @@ using Xunit;
 
 namespace AID.Tests
 {
-    // Issue 5: firmware and AID updates from the update server stand-in (its UpdateFiles: firmware 1.9.0 and 2.2.0 in
+    // Firmware and AID updates from the update server stand-in (its UpdateFiles: firmware 1.9.0 and 2.2.0 in
     // production, 2.3.0 in QA needing AID 2.1.2.3; the dashboard is AID 2.0.1.2) with the device stand-in.
     public class UpdateTests : IDisposable
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace AID.Tests
 {
-    // Issue 4: the calibration wizard (scene 2) through the real ApogeeComms and the device stand-in. Frames run at
+    // The calibration wizard (scene 2) through the real ApogeeComms and the device stand-in. Frames run at
     // 10 ms real time each (RunUntil's default) while linked, so that the device's ping, once a real second, keeps the link.
     public class WizardTests : IDisposable
     {
