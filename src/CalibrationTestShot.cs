@@ -208,7 +208,7 @@ public class CalibrationTestShot : MonoBehaviour
     }
 
     public float DegreesToRadians( float fDegrees) {
-        return fDegrees * 0.017453292f;
+        return fDegrees * DEGTORAD_CONV;
     }
 
     public double DegreesToRadians(double dDegrees) {
@@ -243,11 +243,11 @@ public class CalibrationTestShot : MonoBehaviour
 
             if(bSideSpinNeededOrSpiniModON || bBackSpinNeededOrSpiniModON) {
                 // 1. Find Axis of Spin
-                float fSpinAxis = (float)(API_Table.shotData.ClubData.ClubAnglePath - API_Table.shotData.ClubData.ClubAngleFace);
+                float fSpinAxis = API_Table.shotData.ClubData.ClubAnglePath - API_Table.shotData.ClubData.ClubAngleFace;
 
                 // 2. Transform fSpinAxis to Launch Vector Coordinate System
-                Vector3 vLaunchVector = DirVector(0, (float)DegreesToRadians(API_Table.shotData.BallData.LaunchAngle));
-                Vector3 vSpinAxis = DirVector((float)DegreesToRadians(fSpinAxis), 0);
+                Vector3 vLaunchVector = DirVector(0, DegreesToRadians(API_Table.shotData.BallData.LaunchAngle));
+                Vector3 vSpinAxis = DirVector(DegreesToRadians(fSpinAxis), 0);
 
                 // 3. Make sure they are not parallel. If they are then there is no side spin
                 Vector3 vSpinAxisOrtho = new Vector3(0, 0, 0);
@@ -261,34 +261,34 @@ public class CalibrationTestShot : MonoBehaviour
                     vSpinAxisOrtho = Vector3.Normalize(vSpinAxisOrtho);
                 }
 
-                float fSpinRate = (m_bUseBallSpeed) ? (float)API_Table.shotData.BallData.BallSpeed * FPS_TO_MPH : (API_Table.shotData.ClubData.ClubHeadSpeed * FPS_TO_MPH);
+                float fSpinRate = (m_bUseBallSpeed) ? API_Table.shotData.BallData.BallSpeed * FPS_TO_MPH : (API_Table.shotData.ClubData.ClubHeadSpeed * FPS_TO_MPH);
 
                 float fSpinBackPart;
-                float fLaunchAngle = (float)API_Table.shotData.BallData.LaunchAngle;  //LaunchAngle
+                float fLaunchAngle = API_Table.shotData.BallData.LaunchAngle;  //LaunchAngle
                 bool bIron = (API_Table.shotData.ClubData.ClubType.Contains("I"));
-                bool bWoodOrDriver = (API_Table.shotData.ClubData.ClubDetail == "Driver");
+                bool bDriver = (API_Table.shotData.ClubData.ClubDetail == "Driver");
 
                 if(bIron) {
                     // The magic happens here
-                    fSpinBackPart = (fSpinRate * MPH_TO_FPS * (float)Math.Tan(fLaunchAngle * RADTODEG_CONV))/(float)(m_dIronMagAdjustment);
+                    fSpinBackPart = (fSpinRate * MPH_TO_FPS * (float)Math.Tan(fLaunchAngle * DEGTORAD_CONV))/(float)(m_dIronMagAdjustment);
                     // Less Spin in some situtations
                     if(fLaunchAngle > m_dIronAngleAdjustment) {
                         fSpinBackPart *= (100-(fLaunchAngle-(float)m_dIronAngleAdjustment)*(float)m_dIronSlopeAdjustment)/100;
                     }
-                }else if(bWoodOrDriver) {
+                }else if(bDriver) {
                     fSpinRate *= (float)m_dSpiniModBallSpeedWoodDriverFactor;
-                    fSpinBackPart = (fSpinRate * MPH_TO_FPS * (float)Math.Tan(fLaunchAngle * RADTODEG_CONV)) / (float)(m_dDriverMagAdjustment);
+                    fSpinBackPart = (fSpinRate * MPH_TO_FPS * (float)Math.Tan(fLaunchAngle * DEGTORAD_CONV)) / (float)(m_dDriverMagAdjustment);
                     if(fLaunchAngle > m_dDriverAngleAdjustment) {
                         fSpinBackPart *= (100-(fLaunchAngle - (float)m_dDriverAngleAdjustment)*(float)m_dDriverSlopeAdjustment)/100;
                     }
                 }else{
                     fSpinRate *= (float)m_dSpiniModBallSpeedWoodDriverFactor;
-                    fSpinBackPart = (fSpinRate * MPH_TO_FPS * (float)Math.Tan( fLaunchAngle * RADTODEG_CONV))/ (float)(m_dWoodMagAdjustment);
+                    fSpinBackPart = (fSpinRate * MPH_TO_FPS * (float)Math.Tan( fLaunchAngle * DEGTORAD_CONV))/ (float)(m_dWoodMagAdjustment);
                     if (fLaunchAngle > m_dWoodAngleAdjustment) {
                         fSpinBackPart *= (100-(fLaunchAngle - (float)m_dWoodAngleAdjustment)*(float)m_dWoodSlopeAdjustment)/100;
                     }
                 }
-                double m_mod = 1.0f;
+                double dSpinModifier = 1.0f;
 
                 Vector3 backSpinResult;
                 if(isBackSpinResultOrth) {
@@ -301,11 +301,11 @@ public class CalibrationTestShot : MonoBehaviour
                         backSpinResult.x *= (float)m_dPercentBackSpinIron/100;
                         if(API_Table.shotData.BallData.LaunchAngle >= m_dIronSpinModStartLaunchAngle) {
                             if(API_Table.shotData.BallData.LaunchAngle >= m_dIronSpinModPeakLaunchAngle) {
-                                m_mod += m_dIronSpinModPercentAtPeak/100;
+                                dSpinModifier += m_dIronSpinModPercentAtPeak/100;
                             }else if(API_Table.shotData.BallData.LaunchAngle >= m_dIronSpinModMidLaunchAngle) {
-                                m_mod += m_dIronSpinModPercentAtMid/100;
+                                dSpinModifier += m_dIronSpinModPercentAtMid/100;
                             }else{
-                                m_mod += m_dIronSpinModPercentAtStart/100;
+                                dSpinModifier += m_dIronSpinModPercentAtStart/100;
                             }
                         }
                     }else{
@@ -316,13 +316,13 @@ public class CalibrationTestShot : MonoBehaviour
                 VSLogs.Log(VSDashboardLogs.VSDashboardLogging.eSeverity.eInformation,
                     "Calculated Spin: \n   BackSpinBeforeMod: " + Math.Truncate((fSpinBackPart)*RPS_TO_RPM).ToString() +
                                     "\n   SideSpinBeforeMod: " + Math.Truncate((backSpinResult.z)*RPS_TO_RPM).ToString() +
-                                    "\n   BackSpinAfterMod: "  + Math.Truncate((fSpinBackPart)*RPS_TO_RPM*m_mod).ToString() +
-                                    "\n   SideSpinAfterMod: "  + Math.Truncate((backSpinResult.z)*RPS_TO_RPM*m_mod).ToString() +
-                                    "\n   Modifier: "  + m_mod.ToString() +
+                                    "\n   BackSpinAfterMod: "  + Math.Truncate((fSpinBackPart)*RPS_TO_RPM*dSpinModifier).ToString() +
+                                    "\n   SideSpinAfterMod: "  + Math.Truncate((backSpinResult.z)*RPS_TO_RPM*dSpinModifier).ToString() +
+                                    "\n   Modifier: "  + dSpinModifier.ToString() +
                                     "\n   Iron?: "  + bIron.ToString(), false, false);
                 
                 if(bSideSpinNeededOrSpiniModON) {
-                    API_Table.shotData.BallData.SideSpin = (float)Math.Truncate((backSpinResult.z)*RPS_TO_RPM*m_mod);
+                    API_Table.shotData.BallData.SideSpin = (float)Math.Truncate((backSpinResult.z)*RPS_TO_RPM*dSpinModifier);
                     if(API_Table.shotData.BallData.SideSpin > 1900) {
                         System.Random random = new System.Random();
                         API_Table.shotData.BallData.SideSpin = 1900 + random.Next(1, 30);
@@ -333,7 +333,7 @@ public class CalibrationTestShot : MonoBehaviour
                 }
 
                 if(bBackSpinNeededOrSpiniModON) {
-                    API_Table.shotData.BallData.BackSpin = (float)Math.Truncate((fSpinBackPart)*RPS_TO_RPM*m_mod); 
+                    API_Table.shotData.BallData.BackSpin = (float)Math.Truncate((fSpinBackPart)*RPS_TO_RPM*dSpinModifier); 
                     if(API_Table.shotData.BallData.BackSpin > 13000) {
                         System.Random random = new System.Random();
                         API_Table.shotData.BallData.BackSpin = 13000 - random.Next(0, 30);
@@ -368,7 +368,7 @@ public class CalibrationTestShot : MonoBehaviour
         }else if(API_Table.shotData.SetData.SpinAxisSet && API_Table.shotData.SetData.TotalSpinSet 
                 && !API_Table.shotData.SetData.isBackSpinSet && !API_Table.shotData.SetData.isSideSpinSet) {
             // Calculate the backspin and sidespin with total spin and spin axis values
-            float spinAxisToRadians = (float)DegreesToRadians(API_Table.shotData.BallData.SpinAxis);
+            float spinAxisToRadians = DegreesToRadians(API_Table.shotData.BallData.SpinAxis);
 
             Vector3 newSpin = new Vector3((float)Math.Cos(spinAxisToRadians), 0,
             (float)Math.Sin(spinAxisToRadians));
@@ -403,10 +403,10 @@ public class CalibrationTestShot : MonoBehaviour
     } 
   
     public Vector3 DirVector(float theta,float phi) { 
-        float fPhi = (float)Math.Cos(phi);
+        float fCosPhi = (float)Math.Cos(phi);
         Vector3 newVector = new Vector3(
-            (float)Math.Sin(theta)*fPhi,
-            (float)Math.Cos(theta)*fPhi,
+            (float)Math.Sin(theta)*fCosPhi,
+            (float)Math.Cos(theta)*fCosPhi,
             (float)Math.Sin(phi));
         return newVector;
     } 
@@ -427,7 +427,7 @@ public class CalibrationTestShot : MonoBehaviour
     private float MPH_TO_FPS = 1.4666667f;
     private float FPS_TO_MPH = 0.6818182f;
     private float MPH_TO_MPS = 0.44704f;  // miles per hour to meters per second
-    private float RADTODEG_CONV = 0.017453292f;  // radians/per degree
+    private float DEGTORAD_CONV = 0.017453292f;  // radians/per degree
     private float RPS_TO_RPM = 60.0f;
     private float RPM_TO_RPS = 0.0166666668f;
     private float m_fSideSpinCalculatedScalar = 1.0f;
