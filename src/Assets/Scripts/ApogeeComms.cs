@@ -177,10 +177,7 @@ namespace Apogee.Comms
       sVSLogFilePath = Path.Combine("ApogeeAID", "VSDashboardLogs");
       sE6CLogFilePath = Path.Combine("ApogeeAID", "E6ConnectLogs");
       sSubmittedLogsFilePath = Path.Combine("ApogeeAID", "SubmittedLogs");
-      sDashboardULogFilePath = Path.Combine(new string[]
-      {
-        $"Player.log"
-      });
+      sDashboardULogFilePath = "Player.log";
 
 
       sCameraOffsetImageFilePath = Path.Combine("ApogeeAID", "CenterCamera", "Offset_image.png");
@@ -386,8 +383,7 @@ namespace Apogee.Comms
           API_Table.bSystemOnline = true;
           API_Table.bApogeeCommsConnected = true;
           bShutdownWasCalled = false;
-          string latestFWVersion = "";
-          latestFWVersion = API_Table.sLatestFWVersionProd;
+          string latestFWVersion = API_Table.sLatestFWVersionProd;
 
           if(!bHaveReceivedTeeStatus && fDualTeeTimer > 5f)
           {
@@ -405,13 +401,13 @@ namespace Apogee.Comms
             {
               string[] currentVer = API_Table.sFirmwareVer.Split('.');
               string[] latestVer = latestFWVersion.Split('.');
-              bool isDifferent = false;
+              bool bUpdateAvailable = false;
               for (int idx = 0; idx < latestVer.Length; idx++)
               {
                 int iCurrentVer = (idx < currentVer.Length) ? int.Parse(currentVer[idx]) : 0;
                 if (latestVer[idx] == "N/A" || int.Parse(latestVer[idx]) > iCurrentVer)
                 {
-                  isDifferent = true;
+                  bUpdateAvailable = true;
                   break;
                 }
                 if (int.Parse(latestVer[idx]) < iCurrentVer)
@@ -419,8 +415,8 @@ namespace Apogee.Comms
                   break;
                 }
               }
-              API_Table.bFirmwareUpdateAvailable = isDifferent;
-              API_Table.bUpdateMessageNeedsActive = isDifferent;
+              API_Table.bFirmwareUpdateAvailable = bUpdateAvailable;
+              API_Table.bUpdateMessageNeedsActive = bUpdateAvailable;
               API_Table.bNeedToCheckAIDCompatibility = true;
               API_Table.bFirmwareUpdateAvailableCheckDone = true;
             }
@@ -682,8 +678,7 @@ namespace Apogee.Comms
 
     public void ConnectToSpecificDevice(string sIPAddress)
     {
-      int iPort = 0;
-      iPort = 2386;
+      int iPort = 2386;
       if (_tcpClient != null && _tcpClient.Connected)
       {
         logs.Log(eSeverity.eInformation, "Connecting to a specific device IP: " + sIPAddress + "closing current TCP connect");
@@ -723,8 +718,7 @@ namespace Apogee.Comms
 
 
             string sIP = "127.0.0.1";
-            bool bIsWireless = false;
-            bIsWireless = data["Type"].Value<string>().Contains("WirelessBroadcast");
+            bool bIsWireless = data["Type"].Value<string>().Contains("WirelessBroadcast");
 
             try
             {
@@ -740,9 +734,9 @@ namespace Apogee.Comms
             {
               if (API_Table.apogeeDevices[idx].sDeviceIP == sIP)
               {
-                var newDevice = API_Table.apogeeDevices[idx];
-                newDevice.fTimeSinceLastBroadcast = 0;
-                API_Table.apogeeDevices[idx] = newDevice;
+                var existingDevice = API_Table.apogeeDevices[idx];
+                existingDevice.fTimeSinceLastBroadcast = 0;
+                API_Table.apogeeDevices[idx] = existingDevice;
 
 
                 bExists = true;
@@ -751,8 +745,7 @@ namespace Apogee.Comms
             }
             if (!bExists)
             {
-              API_Table.ApogeeDevice device;
-              device = new API_Table.ApogeeDevice();
+              API_Table.ApogeeDevice device = new API_Table.ApogeeDevice();
 
               int iIndex = 1;
               for (int idx = 0; idx < (API_Table.apogeeDevices.Count + 1); idx++)
@@ -2328,8 +2321,7 @@ namespace Apogee.Comms
 
     public void StartStreamingImages(bool bActive)
     {
-      List<int> list = new List<int> { 0, 1 };
-      List<int> cameraIndices = list;
+      List<int> cameraIndices = new List<int> { 0, 1 };
 
       if (_tcpClient != null)
       {
