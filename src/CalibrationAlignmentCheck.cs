@@ -491,9 +491,9 @@ public class CalibrationAlignmentCheck : MonoBehaviour {
             
 
 
-            float fTempFromFloat = (float)Math.Round(API_Table.aCalibrationApogeeSettings.RotationOffsetsCam1[1], 2);
+            float fRoundedAngle = (float)Math.Round(API_Table.aCalibrationApogeeSettings.RotationOffsetsCam1[1], 2);
 
-            if (Mathf.Abs(fTempFromFloat) >= 2.0f)
+            if (Mathf.Abs(fRoundedAngle) >= 2.0f)
             {
                 //Data is to large. Turn off the prompts.
                 RotationPrompt_Clockwise.SetActive(false);
@@ -505,14 +505,14 @@ public class CalibrationAlignmentCheck : MonoBehaviour {
                     StartCriticalAlignment.SetActive(true);
                 }
             }
-            else if (fTempFromFloat >= 0.3)
+            else if (fRoundedAngle >= 0.3)
             {
                 RotationPrompt_Clockwise.SetActive(false);
                 RotationPrompt_CounterClockwise.SetActive(true);
                 StartCriticalAlignment.SetActive(false);
                 fToolTipPrompt_Count += Time.deltaTime;
             }
-            else if (fTempFromFloat <= -0.03)
+            else if (fRoundedAngle <= -0.03)
             {
                 RotationPrompt_Clockwise.SetActive(true);
                 RotationPrompt_CounterClockwise.SetActive(false);

@@ -63,7 +63,7 @@ public class WizardNavigationSystem : MonoBehaviour
 
     public GameObject Step3_OK;
 
-    private Toggle[] m_pToggleGroup = new Toggle[7];
+    private Toggle[] m_pToggleGroup = new Toggle[iToggleGroupLength];
 
     public GameObject TemplateAnimation;
     public GameObject LaserZoomIn;
@@ -190,7 +190,7 @@ public class WizardNavigationSystem : MonoBehaviour
         m_pToggleGroup[5] = toggle6;
         m_pToggleGroup[6] = toggle7;
 
-        m_bToggleStates = new bool[7];
+        m_bToggleStates = new bool[iToggleGroupLength];
 
         SetNavigationState(0);
         InitVisualState();
@@ -1617,10 +1617,10 @@ public class WizardNavigationSystem : MonoBehaviour
             var groupToggles = tgNavigator.ActiveToggles();
             var theToggle = groupToggles.FirstOrDefault();
 
-            foreach (Image go in theToggle.GetComponentsInChildren<Image>()) 
+            foreach (Image image in theToggle.GetComponentsInChildren<Image>()) 
             {
                 // Change Borders to Red
-                go.color = new Color32(255, 0, 0, 255);
+                image.color = new Color32(255, 0, 0, 255);
             }
         }
         else
@@ -1628,10 +1628,10 @@ public class WizardNavigationSystem : MonoBehaviour
             var groupToggles = tgNavigator.ActiveToggles();
             var theToggle = groupToggles.FirstOrDefault();
 
-            foreach (Image go in theToggle.GetComponentsInChildren<Image>())
+            foreach (Image image in theToggle.GetComponentsInChildren<Image>())
             {
                 // Change Borders to White
-                go.color = new Color32(255, 255, 255, 255);
+                image.color = new Color32(255, 255, 255, 255);
             }
         }
        
