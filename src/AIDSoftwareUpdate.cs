@@ -337,9 +337,9 @@ public class AIDSoftwareUpdate : MonoBehaviour
         {
             try
             {
-                DirectoryInfo tmpDownFileLocation = new DirectoryInfo(m_sInstallerLocation);
+                DirectoryInfo installerDirectory = new DirectoryInfo(m_sInstallerLocation);
 
-                foreach (var file in tmpDownFileLocation.EnumerateFiles())
+                foreach (var file in installerDirectory.EnumerateFiles())
                     file.Delete();
 
                 Directory.Delete(m_sInstallerLocation);

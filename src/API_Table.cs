@@ -260,14 +260,14 @@ public class API_Table : MonoBehaviour
 
     void Awake()
     {
-        string sVideoList = Path.Combine(Application.streamingAssetsPath, "HowToVideos.json");
-        if (File.Exists(sVideoList))
+        string sVideoListPath = Path.Combine(Application.streamingAssetsPath, "HowToVideos.json");
+        if (File.Exists(sVideoListPath))
         {
-            lListOfVideos = JsonConvert.DeserializeObject<List<HowToVideo>>(File.ReadAllText(sVideoList));
+            lListOfVideos = JsonConvert.DeserializeObject<List<HowToVideo>>(File.ReadAllText(sVideoListPath));
         }
         else
         {
-            Debug.LogError("How-to video list not found: " + sVideoList);
+            Debug.LogError("How-to video list not found: " + sVideoListPath);
         }
     }
 }

@@ -136,12 +136,12 @@ public class NavigationFunctions : MonoBehaviour
         CalibrationWizardButton.alpha = 0.4f;
 
         yield return new WaitForSeconds(2.0f);
-        GameObject[] objs = GameObject.FindGameObjectsWithTag("WizardEntryPoint");
-        if (objs.Length > 0)
+        GameObject[] wizardEntryPoints = GameObject.FindGameObjectsWithTag("WizardEntryPoint");
+        if (wizardEntryPoints.Length > 0)
         {
-            UnityEngine.Debug.Log("Destroying " + objs.Length + " duplicate Wizard entry point(s).");
-            for (int i=0; i < objs.Length; i++)
-                Destroy(objs[i]);
+            UnityEngine.Debug.Log("Destroying " + wizardEntryPoints.Length + " duplicate Wizard entry point(s).");
+            for (int i=0; i < wizardEntryPoints.Length; i++)
+                Destroy(wizardEntryPoints[i]);
         }
 
         WizardWaitingAnimation.SetActive(false);
@@ -537,10 +537,10 @@ public class NavigationFunctions : MonoBehaviour
 
     public void CleanLogPackagesOnExit()
     {
-        string sDownloadDirectory = System.IO.Path.Combine(Application.persistentDataPath + "\\", "SubmittedLogs\\");
-        if (System.IO.Directory.Exists(sDownloadDirectory))
+        string sSubmittedLogsDirectory = System.IO.Path.Combine(Application.persistentDataPath + "\\", "SubmittedLogs\\");
+        if (System.IO.Directory.Exists(sSubmittedLogsDirectory))
         {
-            string[] files = System.IO.Directory.GetFiles(sDownloadDirectory);
+            string[] files = System.IO.Directory.GetFiles(sSubmittedLogsDirectory);
             foreach (string file in files)
             {
                 File.Delete(file);

@@ -67,7 +67,7 @@ public class SpeedTest : MonoBehaviour
         float needleRotation;
 
         // Find the ratio of the current speed to the maximum speed
-        if (fNetworkSpeed > 0f)
+        if (fNetworkSpeed > g_fNetworkSpeedMin)
             speedRatio = fNetworkSpeed / g_fNetworkSpeedMax;
         else
             speedRatio = 0f;

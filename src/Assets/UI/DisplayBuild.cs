@@ -7,8 +7,7 @@ public class DisplayBuild : MonoBehaviour
 
     void OnEnable()
     {
-        API_Table iAPI = EngineGO.GetComponent<API_Table>();
-        if (!iAPI.ManualVersioning)
+        if (!EngineGO.GetComponent<API_Table>().ManualVersioning)
         {
             var request = Resources.LoadAsync("Build", typeof(BuildScriptableObject));
             request.completed += Request_completed;

@@ -33,7 +33,7 @@ public class DocumentationSystem : MonoBehaviour
         public string uri;
         public string name;
     }
-    List<HowToVideoButtonData> m_howVideoToButtons = new List<HowToVideoButtonData>();
+    List<HowToVideoButtonData> m_howToVideoButtons = new List<HowToVideoButtonData>();
     IEnumerator m_animationPromptDelay;
 
     void Start()
@@ -42,7 +42,7 @@ public class DocumentationSystem : MonoBehaviour
         MakeButtonList();
 
         int iCols = 2;
-        int iRows = (m_howVideoToButtons.Count + 1) / 2;
+        int iRows = (m_howToVideoButtons.Count + 1) / iCols;
 
         float fColSize = 70;
         float yPos = 200;
@@ -56,13 +56,13 @@ public class DocumentationSystem : MonoBehaviour
             HowToVideoScrollView.GetComponent<RectTransform>().sizeDelta = new Vector2((float)dWidth, (float)dHeight);
         }
         // Iterate through buttons, create them, add to dictionary, add to scrollview
-        for (int i = 0; i < m_howVideoToButtons.Count; i++)
+        for (int i = 0; i < m_howToVideoButtons.Count; i++)
         {
             var child = Instantiate(HowToVideoButtonPrefab, HowToVideoScrollView.transform);
-            child.GetComponent<HowToVideoButton>().tVideoName.text = m_howVideoToButtons[i].name;
+            child.GetComponent<HowToVideoButton>().tVideoName.text = m_howToVideoButtons[i].name;
             var button = child.GetComponent<Button>();
 
-            var index = m_howVideoToButtons[i].iIndex;
+            var index = m_howToVideoButtons[i].iIndex;
 
             button.onClick.AddListener(() => PlayVideo(index));
 
@@ -107,7 +107,7 @@ public class DocumentationSystem : MonoBehaviour
             btn_data.uri = video.uri;
             btn_data.iIndex = i;
 
-            m_howVideoToButtons.Add(btn_data);
+            m_howToVideoButtons.Add(btn_data);
             ++i;
         }
     }
@@ -185,10 +185,10 @@ public class DocumentationSystem : MonoBehaviour
     /// <param name="iIndex"></param>
     public void PlayVideo(int iIndex)
     {
-        var btn_data = m_howVideoToButtons[iIndex];
-        string sStringAddress = "https://vimeo.com/manage/videos/";
-        sStringAddress += btn_data.uri;
-        howToVideoPlayer.vimeoVideoId = sStringAddress;
+        var btn_data = m_howToVideoButtons[iIndex];
+        string sVideoUrl = "https://vimeo.com/manage/videos/";
+        sVideoUrl += btn_data.uri;
+        howToVideoPlayer.vimeoVideoId = sVideoUrl;
 
         HowToVideoPlayerView.SetActive(true);
         howToVideoPlayer.LoadVideo();

@@ -346,13 +346,13 @@ public class EmailForm : MonoBehaviour
                 sCurrentrlyRunningProcesses += "Process list may be incomplete as an exception was hit while trying to collect the list\n\rException: " + excProcessList.Message;
             }
 
-            string sOutlookBypasssProcesses = Path.Combine(Path.Combine(ApogeeComms.primaryLogDirectory.FullName, ApogeeComms.sSubmittedLogsFilePath), "CurrentlyRunningProcesses.txt");
-            if (File.Exists(sOutlookBypasssProcesses))
+            string sRunningProcessesFilePath = Path.Combine(Path.Combine(ApogeeComms.primaryLogDirectory.FullName, ApogeeComms.sSubmittedLogsFilePath), "CurrentlyRunningProcesses.txt");
+            if (File.Exists(sRunningProcessesFilePath))
             {
-                File.Delete(sOutlookBypasssProcesses);
+                File.Delete(sRunningProcessesFilePath);
             }
 
-            StreamWriter MySreamWriter = File.CreateText(sOutlookBypasssProcesses);
+            StreamWriter MySreamWriter = File.CreateText(sRunningProcessesFilePath);
             MySreamWriter.Write(sCurrentrlyRunningProcesses);
             MySreamWriter.Close();
 
